@@ -736,7 +736,11 @@ namespace FObjBase.Reflect
         }
         protected void Call(string methodName)
         {
-            this.Call(methodName, null, null, null);
+            this.Call(methodName, (object)null, null, null);
+        }
+        protected void Call(object obj = null, AsyncCBHandler asyncDelegate = null, object asyncContext = null, [System.Runtime.CompilerServices.CallerMemberName] string methodName = "")
+        {
+            this.Call(methodName, obj, asyncDelegate, asyncContext);
         }
     }
     #endregion

@@ -1,4 +1,4 @@
-using LANROTEC.Misc;
+using Misc;
 using LANROTEC.TCPManager;
 using System;
 using System.Collections.Generic;

@@ -221,6 +221,7 @@ namespace LANROTEC.Modbus
 
                         if (dr.isPlcValueChanged)
                         {
+                            dr.isPlcValueChanged = false;
                             dr.ToPropertyObj();
                             NotifyNameDataChanged(dr);
                         }

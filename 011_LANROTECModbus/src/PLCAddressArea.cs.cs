@@ -10,5 +10,6 @@ namespace LANROTEC.Modbus
         Input=1,//输入触点-只读    2X 2
         Holding=3,//保持状态   3X 3H  6H 16
         Register=4,//输入寄存器-只读    4X  5 16
+        系统存储器 = Coil,
     }
 }

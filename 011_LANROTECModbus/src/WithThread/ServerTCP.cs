@@ -367,7 +367,7 @@ namespace LANROTEC.Modbus.WithThread
                     cbuf.Add((byte)(count * 2));
                     for (int i = 0; i < count; i++)
                     {
-                        cbuf.AddRange(GetBytes_Big_endian(ret[i]));
+                        cbuf.AddRange(COMMON.GetBytes_Big_endian(ret[i]));
                     }
                     reponse = new Pack_Proto()
                     {
@@ -465,8 +465,8 @@ namespace LANROTEC.Modbus.WithThread
                     server.SetValue(rgAdd, ret);
                     List<byte> cbuf = new List<byte>();
                     // The reply to a multiple write carries only the start address and quantity.
-                    cbuf.AddRange(GetBytes_Big_endian(rgAdd));
-                    cbuf.AddRange(GetBytes_Big_endian(rgNumber));
+                    cbuf.AddRange(COMMON.GetBytes_Big_endian(rgAdd));
+                    cbuf.AddRange(COMMON.GetBytes_Big_endian(rgNumber));
 
                     reponse = new Pack_Proto()
                     {
@@ -510,8 +510,8 @@ namespace LANROTEC.Modbus.WithThread
                     server.SetValue(rgAdd, data);
 
                     List<byte> cbuf = new List<byte>();
-                    cbuf.AddRange(GetBytes_Big_endian(rgAdd));
-                    cbuf.AddRange(GetBytes_Big_endian(rgNumber));
+                    cbuf.AddRange(COMMON.GetBytes_Big_endian(rgAdd));
+                    cbuf.AddRange(COMMON.GetBytes_Big_endian(rgNumber));
 
                     reponse = new Pack_Proto()
                     {
