@@ -7,42 +7,11 @@ using BriveNia;
 using LANROTEC.Modbus;
 using LANROTEC.Modbus.WithThread;
 using Misc;
+using PlcServer;
 using Xunit;
 
 namespace LANROTEC.Tests
 {
-    /// <summary>
-    /// A PLC's memory behind the project's own ServerTCP.
-    /// </summary>
-    public class TestPlc
-    {
-        public ushort[] Regs = new ushort[1000];
-        public bool[] Coils = new bool[1000];
-        public ServerTCP Server;
-        public IPEndPoint EP;
-
-        public TestPlc()
-        {
-            EP = new IPEndPoint(IPAddress.Loopback, TestPoll.FreePort());
-            Server = new ServerTCP(EP, (addr, values) =>
-            {
-                lock (this)
-                {
-                    if (values is ushort[] r) Array.Copy(Regs, addr, r, 0, r.Length);
-                    else if (values is bool[] c) Array.Copy(Coils, addr, c, 0, c.Length);
-                }
-            }, (addr, values) =>
-            {
-                lock (this)
-                {
-                    if (values is ushort[] r) Array.Copy(r, 0, Regs, addr, r.Length);
-                    else if (values is bool[] c) Array.Copy(c, 0, Coils, addr, c.Length);
-                }
-            });
-            Server.Start();
-        }
-    }
-
     public class ModbusTests
     {
         public float Temp { get; set; }
@@ -59,8 +28,8 @@ namespace LANROTEC.Tests
         [Fact]
         public void MapperWritesAndReadsRegistersAndCoils()
         {
-            var plc = new TestPlc();
-            var mapper = new ModbusMapper_Client(plc.EP);
+            var plc = new PlcMemory(new IPEndPoint(IPAddress.Loopback, TestPoll.FreePort()));
+            var mapper = new ModbusMapper_Client(plc.Server.LocalEP);
             var drs = new[]
             {
                 mapper.MapDataToRegs(PLCAddressArea.Register, 10, REG_TYPE.FLOAT, 1, this, nameof(Temp)),

@@ -33,6 +33,11 @@ namespace LANROTEC.OBJComponents.Common
         /// </summary>
         ON =0,
         OFF,
+        HAPPEN = ON,
+        RESOLVE = OFF,
+        AppearanceState = ON,
+        DisAppearanceState = OFF,
+        RESTORE = OFF,
     };
 
 }

@@ -36,6 +36,7 @@ namespace LANROTEC.OBJComponents.Common
             me.ErrCode = this.ErrCode;
             me.State = this.State;
             me.Description = this.Description;
+            me.Accessory = this.Accessory;
 
             return me;
 

@@ -132,8 +132,9 @@ namespace LANROTEC.OBJComponents.Server
             if(idx<0 ||idx >= list.Count())
                 return;
             T t = list[idx];
-            // NewestID is left unchanged here.
+            // IDs stay contiguous: the newer records move down one ID, the older ones keep theirs.
             list.RemoveAt(idx);
+            NewestID--;
             Count--;
             if (this.BufferChanged == null)
                 return;

@@ -30,6 +30,7 @@ namespace LANROTEC.OBJComponents.Server
                 Time = lc.Time,
                 ErrCode = lc.ErrCode,
                 Descrption = lc.Description,
+                Accessory = lc.Accessory,
                 IsOn= lc.State== ERR_STATE.ON,
             };
         }
@@ -45,6 +46,7 @@ namespace LANROTEC.OBJComponents.Server
                 Time = db.Time,
                 ErrCode = db.ErrCode,
                 Description = db.Descrption,
+                Accessory = db.Accessory,
                 State=(db.IsOn?ERR_STATE.ON:ERR_STATE.OFF),
                 
             };

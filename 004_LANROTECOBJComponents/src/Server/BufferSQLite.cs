@@ -1,6 +1,5 @@
 using LANROTEC.OBJComponents.Common;
 using LANROTEC.OBJComponents.IService;
-using LANROTEC.OBJComponents.VDI;
 using FObjBase;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -164,7 +163,8 @@ namespace LANROTEC.OBJComponents.Server
                 var rsp = new IService.GetRecordReponse<TLc>();
                 // The window is selected by position in ID order, not by ID value. Example:
                 // last_id 99, count 10 gives LIMIT 90,10, the 91st to 100th rows.
-                List<TDb> dbs = dbTable.Find(string.Format("ORDER BY ID LIMIT {0},{1}", last_id - count + 1, count));
+                int first = Math.Max(0, last_id - count + 1);
+                List<TDb> dbs = dbTable.Find(string.Format("ORDER BY ID LIMIT {0},{1}", first, last_id - first + 1));
                 // LastID echoes the request even when fewer rows come back.
                 rsp.LastID = last_id;
                 List<TLc> lcs = new List<TLc>();
@@ -177,7 +177,7 @@ namespace LANROTEC.OBJComponents.Server
             });
         }
         /// <summary>
-        /// Newest count records. With count above Count, the LIMIT offset goes negative.
+        /// Newest count records; with count above Count, all of them.
         /// </summary>
         public void GetRecord(Int32 count, AsyncCBHandler asyncCB, object asyncContext)
         {
@@ -312,7 +312,8 @@ namespace LANROTEC.OBJComponents.Server
             {
                 var rsp = new IService.GetRecordReponse<TDb>();
                 // Positional paging, as in the mapped form. Rows come back as stored.
-                List<TDb> dbs = dbTable.Find(string.Format("ORDER BY ID LIMIT {0},{1}", last_id - count + 1, count));
+                int first = Math.Max(0, last_id - count + 1);
+                List<TDb> dbs = dbTable.Find(string.Format("ORDER BY ID LIMIT {0},{1}", first, last_id - first + 1));
                 rsp.LastID = last_id;
                 rsp.Items = dbs;
                 asyncCB(asyncContext, rsp);
