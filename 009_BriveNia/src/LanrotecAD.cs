@@ -113,6 +113,7 @@ namespace BriveNia
     {
         NULL,
         VF0,
-        SERVO
+        SERVO,
+        MT4501
     }
 }

@@ -44,5 +44,8 @@ namespace BriveNia
         RUNNING = 1,
         STOP_MANUAL = 2,
         LIMIT = 3,
+        DMS_STP1 = STOP,
+        DMS_FLAT = STOP_MANUAL,
+        DMS_ERROR = LIMIT,
     }
 }

@@ -35,7 +35,7 @@ namespace Misc
         /// <summary>
         /// "a.b.c.d:port" 转 IPEndPoint, 不能转换返回 null
         /// </summary>
-        public static IPEndPoint ToIPEndPoint(string s)
+        public static IPEndPoint ToIPEndPoint(this string s)
         {
             if (string.IsNullOrEmpty(s))
                 return null;

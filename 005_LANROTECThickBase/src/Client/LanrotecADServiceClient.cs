@@ -1,3 +1,4 @@
+using BriveNia;
 using System;
 using System.Linq;
 using System.Net;

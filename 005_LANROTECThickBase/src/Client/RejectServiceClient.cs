@@ -1,5 +1,5 @@
 using LANROTEC.Thick.Base.IService;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.REJECT_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.REJECT_OBJ_INTERFACE;
 using FObjBase;
 using System.ComponentModel;
 using System.Linq;

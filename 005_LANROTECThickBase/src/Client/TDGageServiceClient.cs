@@ -1,6 +1,6 @@
 using LANROTEC.Thick.Base.Common;
 using LANROTEC.Thick.Base.IService;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.TDGAGE_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.TDGAGE_OBJ_INTERFACE;
 using FObjBase;
 
 namespace LANROTEC.Thick.Base.Client

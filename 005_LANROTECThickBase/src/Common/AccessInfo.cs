@@ -1,3 +1,4 @@
+using BriveNia;
 namespace LANROTEC.Thick.Base.Common
 {
     /// <summary>

@@ -1,4 +1,3 @@
-using FObj;
 using Misc;
 using System.ComponentModel;
 using System.Xml.Serialization;

@@ -112,6 +112,17 @@ namespace LANROTEC.Thick.Base.Common
         private bool bsecutelock;
         public bool SecuteLock { get => bsecutelock; set => bsecutelock = value; }
 
+        /// <summary>
+        /// 温度异常标志
+        /// </summary>
+        public bool TempState { get; set; }
+
+        public int Mix { get; set; }
+
+        public string Version { get; set; }
+
+        public GAGE_TYPE GageType { get; set; }
+
         private bool serverisconnected;
         public bool ServerIsConnected { get => serverisconnected; set => serverisconnected = value; }
 

@@ -3,32 +3,9 @@ namespace LANROTEC.Thick.Base.Common
     public enum AD2ValueFlag
     {
         Revised,
-        NoRevised
-    }
-
-    /// <summary>
-    /// Result of an area access request; NO_ERR is the default value.
-    /// </summary>
-    public enum AREA_ERR
-    {
-        NO_ERR,
-        DUP_ACCESS,
-        ERR_ACCESS
-    }
-
-    /// <summary>
-    /// Load and write state of a stored area; the VALID_ values mean the data is usable even if
-    /// unsaved or a write failed.
-    /// </summary>
-    public enum AREA_STATUS
-    {
-        NOTLOAD,
-        RDERR,
-        NOTVALID,
-        WRERR,
-        VALID,
-        VALID_DIRTY,
-        VALID_WRERR
+        NoRevised,
+        Normal = Revised,
+        SameAsTV_VALUE = Revised
     }
 
     public enum BORDER_TYPE
@@ -108,13 +85,6 @@ namespace LANROTEC.Thick.Base.Common
         BlowingFix,
         BlowingScan,
         Sync
-    }
-
-    public enum MOTORTYPE
-    {
-        NULL,
-        VF0,
-        SERVO
     }
 
     public enum STARTP2_MODE

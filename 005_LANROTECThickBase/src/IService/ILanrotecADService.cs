@@ -1,3 +1,4 @@
+using BriveNia;
 using System.ComponentModel;
 using System.Net;
 using LANROTEC.Thick.Base.Common;

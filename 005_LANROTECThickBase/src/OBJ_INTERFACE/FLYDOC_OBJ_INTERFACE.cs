@@ -202,8 +202,14 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
 
     }
 
+    public enum BORDERSEARCH_OBJDATA_TYPE : ushort { PARAMS = BORDERSEARCH_OBJ_INTERFACE.GET_PARAMS, VIEW = BORDERSEARCH_OBJ_INTERFACE.GET_STATE }
+    public enum BORDERSEARCH_FUNCTION_ID : ushort { F_GetView = BORDERSEARCH_OBJ_INTERFACE.CALL_GETVIEW }
+
     public class BORDERSEARCH_OBJ_INTERFACE
     {
+        public const ushort MEMID_PARAMS = GET_PARAMS;
+        public const ushort MEMID_STATE = GET_STATE;
+        public const ushort MEMID_GETVIEW = CALL_GETVIEW;
         #region Call Member Id -FuncId
         public const ushort GET_PARAMS = 0;
         public const ushort GET_STATE = 1;
@@ -662,8 +668,11 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
         }
     }
 
+    public enum CURVE_OBJDATA_TYPE : ushort { CURVE = CURVE_OBJ_INTERFACE.GET_CURVELIST }
+
     public class CURVE_OBJ_INTERFACE
     {
+        public const ushort MEMID_CURVELIST = GET_CURVELIST;
         #region Call Id
         public const ushort GET_CURVELIST = 0;
         #endregion
@@ -696,12 +705,32 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
 
     }
 
+    public enum DYNAREA_OBJDATA_TYPE : ushort
+    {
+        CORRECTING = DYNAREA_OBJ_INTERFACE.GET_ADPOS,
+        FOLLOWWAY = DYNAREA_OBJ_INTERFACE.GET_SCANINFO,
+        CORRECTSTATE = DYNAREA_OBJ_INTERFACE.GET_CONTROLLER_STATE,
+        RANGE = DYNAREA_OBJ_INTERFACE.GET_IO,
+        CORRECTRANGE = DYNAREA_OBJ_INTERFACE.GET_SYSTEM,
+        DISABLERANGE = DYNAREA_OBJ_INTERFACE.GET_PROFILE,
+        MAXMODIFYVALUE = DYNAREA_OBJ_INTERFACE.GET_BOLTMAP,
+        DYNAREA = DYNAREA_OBJ_INTERFACE.GET_POSITION2
+    }
+
     /// <summary>
     /// Get and push ids are equal for each member, so a push carries the same pack that a get
     /// returns; id 3 is not used.
     /// </summary>
     public class DYNAREA_OBJ_INTERFACE
     {
+        public const ushort MEMID_GETADPOS = GET_ADPOS;
+        public const ushort MEMID_GETSCANINFO = GET_SCANINFO;
+        public const ushort MEMID_GETCONTROLLERSTATE = GET_CONTROLLER_STATE;
+        public const ushort MEMID_GETIO = GET_IO;
+        public const ushort MEMID_GETSYSTEM = GET_SYSTEM;
+        public const ushort MEMID_GETPROFILE = GET_PROFILE;
+        public const ushort MEMID_GETBOLTMAP = GET_BOLTMAP;
+        public const ushort MEMID_POSITION2 = GET_POSITION2;
         #region Member Id
         public const ushort GET_ADPOS = 0;
         public const ushort GET_SCANINFO = 1;

@@ -1,3 +1,4 @@
+using BriveNia;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -313,6 +314,8 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
     /// </summary>
     public class GETSAMPLE_OBJ_INTERFACE
     {
+        public enum MEMID : ushort { PARAMS = GET_PARAMS, STATE = GET_STATE }
+        public enum FUNCTION : ushort { GET_TEMP_FILTERDATAS = CALL_GET_TEMPDATAS }
         public const ushort GET_PARAMS = 0;
 
         public const ushort GET_STATE = 1;
@@ -393,6 +396,7 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
     #region T-Number as static const value
     public class INITPARAM_OBJ_INTERFACE
     {
+        public enum MEMID : ushort { PARAMS = GET_PARAMS }
         public const ushort GET_PARAMS = 0;
 
         public const ushort SET_PARAMS = 0;
@@ -485,6 +489,7 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
     #region FLYPASSWORD interface
     public class PASSWORD_OBJ_INTERFACE
     {
+        public enum MEMID : ushort { PW = GET_PWLIST }
         public const ushort GET_PWLIST = 1;
 
         public const ushort SET_PWLIST = 1;
@@ -510,6 +515,8 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
     /// </summary>
     public class PROFILE_OBJ_INTERFACE
     {
+        public enum MEMID : ushort { QUARE = GET_PARAMS }
+        public enum FUNCTION : ushort { GETLIST = CALL_GETLIST, DEL = CALL_DEL, GET = CALL_READ }
         public const ushort GET_PARAMS = 0;
 
         public const ushort SET_PARAMS = 0;
@@ -684,6 +691,7 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
     /// </summary>
     public class REJECT_OBJ_INTERFACE
     {
+        public enum MEMID : ushort { PARAMS = GET_PARAMS, POSINFO = GET_POSINFO, FILTERDATAS = GET_FILTERDATAS, REJECTDATAS = GET_REJECTDATAS, SIGMADATAS = GET_SIGMADATAS }
         public const ushort GET_PARAMS = 1;
 
         public const ushort GET_POSINFO = 2;

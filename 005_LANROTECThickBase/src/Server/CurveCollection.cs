@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Diagnostics;
 using Misc;
+using Enumerable = System.Linq.Enumerable;
 using LANROTEC.Thick.Base.Common;
 using LANROTEC.Thick.Base.IService;
 using System.Windows.Threading;

@@ -1,4 +1,4 @@
-using LANROTEC.Thick.Base.Misc;
+using Misc;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;

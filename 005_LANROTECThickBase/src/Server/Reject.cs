@@ -9,12 +9,14 @@ namespace LANROTEC.Thick.Base.Server {
         public int Number { get => number; 
             set{ if (number == value) return; number = value; NotifyPropertyChanged("Number"); } }
 
-        public double ThresholdRatio { get => threshold_ratio; }
+        public double ThresholdRatio { get => threshold_ratio;
+            set { if (threshold_ratio == value) return; threshold_ratio = value; NotifyPropertyChanged("ThresholdRatio"); } }
 
         public bool IsPercent { get => ispercent; 
             set { if (ispercent == value) return; ispercent = value; NotifyPropertyChanged("IsPercent"); } }
 
-        public double PSigma { get => psigma; }
+        public double PSigma { get => psigma;
+            set { if (psigma == value) return; psigma = value; NotifyPropertyChanged("PSigma"); } }
         public int Sigma { get => sigma;
             set { if (sigma == value) return; sigma = value; NotifyPropertyChanged("Sigma"); } }
 

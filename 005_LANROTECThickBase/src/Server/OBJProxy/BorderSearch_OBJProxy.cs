@@ -141,7 +141,7 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
             nameof(IBorderSearchService.N),
             nameof(IBorderSearchService.N2),
             nameof(IBorderSearchService.N3),
-            nameof(IBorderSearchService.IsDetectBreak),
+            nameof(IBorderSearchService.IsBreakDetect),
         };
 
         /// <summary>

@@ -1,6 +1,6 @@
 using AutoMapper;
 using LANROTEC.Thick.Base.IService;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.FILMPOS_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.FILMPOS_OBJ_INTERFACE;
 using FObjBase;
 using Misc;
 using Newtonsoft.Json;
@@ -31,6 +31,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
             this.ID = id;
             this.filmPositionDetectService = filmPositionDetectService;
             this.filmPositionDetectService.PropertyChanged += FilmPositionDetectService_PropertyChanged;
+            this.filmPositionDetectService.FilmPosAt01Event += (s, e) =>
+                CurrObjSys.PushObjInfoEx(this, PUSH_FilmPosAt01Event, JsonConvert.SerializeObject(e).StringToBytes());
         }
 
         #endregion

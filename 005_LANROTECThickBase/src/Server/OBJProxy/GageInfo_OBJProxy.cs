@@ -1,5 +1,5 @@
 using LANROTEC.Thick.Base.IService;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.GAGEINFO_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.GAGEINFO_OBJ_INTERFACE;
 using FObjBase;
 using Misc;
 using System;

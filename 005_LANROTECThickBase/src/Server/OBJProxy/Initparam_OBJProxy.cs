@@ -1,9 +1,8 @@
 using FObjBase;
 
-using LANROTEC.Thick.Base.IController;
 using LANROTEC.Thick.Base.IService;
 using LANROTEC.Thick.Base.OBJ_INTERFACE;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.INITPARAM_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.INITPARAM_OBJ_INTERFACE;
 using LANROTEC.Thick.Base.Server;
 
 using Misc;

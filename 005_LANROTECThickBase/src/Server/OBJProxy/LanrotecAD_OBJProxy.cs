@@ -1,6 +1,6 @@
 using Misc;
 using LANROTEC.Thick.Base.Common;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.FLYAD_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.FLYAD_OBJ_INTERFACE;
 using LANROTEC.Thick.Base.Server;
 using BriveNia;
 using Newtonsoft.Json;
@@ -281,8 +281,8 @@ namespace LANROTEC.Thick.Base.Server.OBJProxy
                     }
                 };
             }
-            // The handler is added on every call, so overlapping requests subscribe it several
-            // times; each go removes only one copy.
+            // Subscribed once, however many requests overlap; go removes it.
+            mLanrotecAD.PropertyChanged -= mLanrotecAD_PropertyChangedHandler;
             mLanrotecAD.PropertyChanged += mLanrotecAD_PropertyChangedHandler;
         }
 

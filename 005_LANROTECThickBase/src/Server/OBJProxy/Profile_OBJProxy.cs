@@ -1,6 +1,5 @@
-using LANROTEC.Thick.Base.IController;
 using LANROTEC.Thick.Base.IService;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.PROFILE_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.PROFILE_OBJ_INTERFACE;
 using LANROTEC.Thick.Base.Server;
 using LANROTEC.Thick.Base.Common;
 using FObjBase;

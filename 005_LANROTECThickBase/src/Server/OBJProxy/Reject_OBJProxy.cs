@@ -1,6 +1,5 @@
-using LANROTEC.Thick.Base.IController;
 using LANROTEC.Thick.Base.IService;
-using LANROTEC.Thick.Base.OBJ_INTERFACE.REJECT_OBJ_INTERFACE;
+using static LANROTEC.Thick.Base.OBJ_INTERFACE.REJECT_OBJ_INTERFACE;
 using LANROTEC.Thick.Base.Server;
 using FObjBase;
 using Misc;
