@@ -76,6 +76,8 @@ namespace LANROTEC.Thick.Blowing360.Server
             // last because it reads historyDb.
             historyDb.KeepDbSize(initParam.DBKeepMonth);
             bulkDb.Init(historyDb, localDb, dbModel);
+            // Before the bindings below: their first copy can already raise a warning.
+            warning.Init(historyDb.ErrorBuffer);
 
             BindingOperations.SetBinding(profile.Param, "PName", dynArea, "ProductName");
             BindingOperations.SetBinding(profile.Param, "Target", () =>
@@ -105,7 +107,6 @@ namespace LANROTEC.Thick.Blowing360.Server
             BindingOperations.SetBinding(lanrotecAd, "Surplus", dynArea, "Hrs");
             BindingOperations.SetBinding(lanrotecAd, "IsConnected", dynArea, "FLYADIsConnect");
            
-            warning.Init(historyDb.ErrorBuffer);
             BindingOperations.SetBinding(warning, "IsRinging", () =>
             {
                 if (warning.IsRinging)

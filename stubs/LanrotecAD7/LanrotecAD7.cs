@@ -55,7 +55,7 @@ namespace BriveNia
         public double SampleMs = 20;
         public int ADMax = 65535;
         /// <summary>
-        /// 膜一圈的 AD 值, 从 0° 开始均分
+        /// 膜一圈的 AD 值, 从 0° 开始均分; 0° 是旋转的限位0, 或者摆动的中间
         /// </summary>
         public int[] ADs = System.Linq.Enumerable.Range(0, 360).Select(i => 30000 + (int)(3000 * Math.Sin(i * Math.PI / 180))).ToArray();
         public int Limit0Bit = 9;
@@ -276,6 +276,9 @@ namespace BriveNia
         {
             double delay = Param.FilmSpeed > 0 ? Param.FilmLength / Param.FilmSpeed : 0;
             double angle = FrameAngle(t - TimeSpan.FromMinutes(delay));
+            //摆动的中间是 0°
+            if (!Param.IsRotate360)
+                angle = (angle - Param.SwingAngle / 2 + 360) % 360;
             int n = Param.ADs.Length;
             return Param.ADs[Math.Min(n - 1, (int)(angle / 360 * n))];
         }

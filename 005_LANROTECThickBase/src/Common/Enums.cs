@@ -66,13 +66,6 @@ namespace LANROTEC.Thick.Base.Common
         INVALID
     }
 
-    public enum ERR_STATE
-    {
-        ON,
-        OFF,
-        ONCE
-    }
-
     public enum FilmVSRC
     {
         EN2,

@@ -13,6 +13,7 @@ namespace LANROTEC.Thick.Blowing.Common
         /// 全段
         /// </summary>
         Normal,
+        MM_Fixed,
     }
 
 }

@@ -10,5 +10,6 @@ namespace LANROTEC.Thick.Blowing.IService
         /// </summary>
         Short = 0,
         Long = 1,
+        KICK = 2,
     }
 }

@@ -6,7 +6,6 @@ using BriveNia;
 using LANROTEC.Thick.Base.Common;
 using System.IO;
 using Misc;
-using Misc.Algorithm;
 using LANROTEC.OBJComponents.Common;
 using FObjBase;
 using System.Reflection;
@@ -14,7 +13,6 @@ using System.Diagnostics;
 using LANROTEC.Thick.Blowing.IService;
 using System.ComponentModel;
 using LANROTEC.Thick.Blowing.Server.Model;
-using Misc.Server;
 using AutoMapper;
 using Newtonsoft.Json;
 using ERRNOs = LANROTEC.Thick.Blowing.Common.ERRNOs;
@@ -97,10 +95,10 @@ namespace LANROTEC.Thick.Blowing.Server
             // directory, so it must be set before any component below is created.
             Environment.CurrentDirectory = mParamDirectory;
 
-            sysParam = new SysParam();
-            profile = new BlowingFixProfile();
-            curve = new CurveCollection();
-            initParam = new InitParam();
+            sysParam = new SysParam(null);
+            profile = new BlowingFixProfile(null);
+            curve = new CurveCollection(null);
+            initParam = new InitParam(null);
             dbModel = new Model.DbModel();
             localDb = new Model.LocalDb();
             historyDb = new Model.HistoryDb();
@@ -124,6 +122,8 @@ namespace LANROTEC.Thick.Blowing.Server
             // Trims history to initParam.DBKeepMonth right after the database opens.
             historyDb.KeepDbSize(initParam.DBKeepMonth);
             bulkDb.Init(historyDb, localDb, dbModel);
+            // Before the bindings below: their first copy can already raise a warning.
+            warning.Init(this.historyDb.ErrorBuffer);
             #endregion
 
             #region 配置属性绑定
@@ -159,7 +159,6 @@ namespace LANROTEC.Thick.Blowing.Server
             Misc.BindingOperations.SetBinding(lanrotecAd, "IsConnected", dynArea, "FLYADIsConnect");
 
 
-            warning.Init(this.historyDb.ErrorBuffer);
             Misc.BindingOperations.SetBinding(this.warning, "IsRinging", () =>
             {
                 if (this.warning.IsRinging)

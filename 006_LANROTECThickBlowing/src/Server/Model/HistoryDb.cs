@@ -49,7 +49,7 @@ namespace LANROTEC.Thick.Blowing.Server.Model
             List<string> SqlCmds = new List<string>();
             SqlCmds.Add($"DELETE FROM {dbModel.TbProfile.TableName} WHERE {nameof(Db_Profile.EndTime)} < {stKeepTime}");
             SqlCmds.Add($"DELETE FROM {dbModel.TbScanData.TableName} WHERE {nameof(Db_ScanData.Time)} < {stKeepTime}");
-            SqlCmds.Add($"DELETE FROM {dbModel.TbError.TableName} WHERE {nameof(Db_Error.Time)} < {stKeepTime}");
+            SqlCmds.Add($"DELETE FROM {dbModel.TbError.TableName} WHERE {nameof(DB_Error.Time)} < {stKeepTime}");
             SqlCmds.Add($"DELETE FROM {dbModel.TbTrendData.TableName} WHERE {nameof(Db_TrendData.Time)} < {stKeepTime}");
             SqlCmds.Add($"DELETE FROM {dbModel.TbSample.TableName} WHERE {nameof(Db_Sample.Time)} < {stKeepTime}");
             dbModel.sqliteHelper.QueryTran(SqlCmds);

@@ -1,4 +1,5 @@
 using AutoMapper;
+using AutoMapper.Configuration;
 using LANROTEC.Thick.Blowing.IService;
 using System;
 using System.Collections.Generic;

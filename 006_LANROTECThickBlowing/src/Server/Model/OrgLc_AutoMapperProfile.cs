@@ -1,4 +1,5 @@
 using AutoMapper;
+using AutoMapper.Configuration;
 using LANROTEC.Thick.Blowing.IService;
 
 namespace LANROTEC.Thick.Blowing.Server.Model
