@@ -574,10 +574,8 @@ namespace LANROTEC.Thick.Blowing360.Server
         {
             TimeSpan span =  dt - dtStart;
             TimeSpan tsvelocity = dtEnd - dtStart;
-            // The division is done in long arithmetic before conversion, so the angle comes out in
-            // whole degrees, and a zero period throws. Example: 2 minutes into an 8-minute
-            // rotation gives 90.
-            angle = 360 * span.Ticks / tsvelocity.Ticks;
+            // Example: 2 minutes into an 8-minute rotation gives 90.
+            angle = 360.0 * span.Ticks / tsvelocity.Ticks;
         }
 
         private  void LimitListSearch(DateTime dt,bool modifyparam, out _RAngle angle,out int rotationCnt)
@@ -898,11 +896,15 @@ namespace LANROTEC.Thick.Blowing360.Server
             asyncDelegate(asyncContext, response);
         }
 
+        private List<double> mFilmLength3D = new List<double>();
+
         public void GetFilmLength3D(AsyncCBHandler asyncDelegate, Object asyncContext)
         {
+            asyncDelegate(asyncContext, new GetFilmLength3DReponse() { datas = mFilmLength3D });
         }
         public void SetFilmLength3D(List<double> data)
         {
+            mFilmLength3D = data;
         }
 
 

@@ -14,6 +14,7 @@ using LANROTEC.Thick.Base.Server;
 using System.ComponentModel;
 using BriveNia;
 using LANROTEC.OBJComponents.Common;
+using ERRNOs = LANROTEC.Thick.Blowing.Common.ERRNOs;
 
 namespace LANROTEC.Thick.Blowing360.Server
 {
