@@ -11,6 +11,7 @@ using Misc;
 using Newtonsoft.Json;
 using AutoMapper;
 using System.Collections.Concurrent;
+using MyMath = LANROTEC.ZALBETO.Common.MyMath;
 
 namespace LANROTEC.ZALBETO.Server
 {
