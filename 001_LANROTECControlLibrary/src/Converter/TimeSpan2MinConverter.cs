@@ -1,4 +1,3 @@
-using Microsoft.Expression.Drawing.Core;
 using System;
 using System.Windows.Data;
 

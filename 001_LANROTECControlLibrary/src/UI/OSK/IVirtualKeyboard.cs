@@ -1,4 +1,3 @@
-using Microsoft.Expression.Drawing.Core;
 using System.Windows;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight;
