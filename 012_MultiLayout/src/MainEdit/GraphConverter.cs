@@ -177,7 +177,7 @@ namespace MultiLayout.MainEdit
                 if (_Rect == value)
                     return;
                 _Rect = value;
-                NotifyPropertyChanged(nameof(Rect));
+                OnPropertyChanged(nameof(Rect));
             }
         }
     }

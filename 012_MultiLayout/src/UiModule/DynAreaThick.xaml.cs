@@ -1,4 +1,3 @@
-using LANROTEC.ControlLibrary.ColorPicker;
 using System.Windows;
 using System.Windows.Controls;
 
