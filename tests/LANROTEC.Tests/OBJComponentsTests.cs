@@ -5,7 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using FObjBase;
 using LANROTEC.Modbus;
+using LANROTEC.OBJComponents.Client;
+using LANROTEC.OBJComponents.Server.OBJProxy;
 using LANROTEC.OBJComponents.Common;
 using LANROTEC.OBJComponents.IService;
 using LANROTEC.OBJComponents.Server;
@@ -134,6 +137,32 @@ namespace LANROTEC.Tests
             {
                 Environment.CurrentDirectory = old;
             }
+        }
+
+        [Fact]
+        public void WarningClientSeesRingingAndReadsTheActiveReasons()
+        {
+            int port = TestPoll.FreePort();
+            var warning = new WarningSystem();
+            warning.Init(new Buffer<LanrotecData_WarningHistory>());
+            TestPoll.Do(() =>
+            {
+                new WarningSystem_OBJProxy(0, 20100, warning);
+                FObjSys.Current.Start_Conn_Server(new IPEndPoint(IPAddress.Loopback, port));
+                FObjServiceClientManager.Instance.ConnAddrs.Add(new ConnAddr { ConnName = "warning", Addr = $"127.0.0.1:{port}" });
+            });
+            var client = TestPoll.Get(() => new WarningServiceClient(20100, "warning"));
+            TestPoll.WaitFor(() => client.IsConnected);
+
+            TestPoll.Do(() => warning.Add(7, "风环断线", ERR_STATE.ON));
+            TestPoll.WaitFor(() => client.IsRinging && client.ReasonList.Count == 1);
+            GetRecordReponse<LanrotecData_WarningHistory> reasons = null;
+            TestPoll.Do(() => client.ReasonList.GetRecord(10, (ctx, ret) => reasons = (GetRecordReponse<LanrotecData_WarningHistory>)ret, null));
+            TestPoll.WaitFor(() => reasons != null);
+            Assert.Equal("风环断线", reasons.Items.Single().Description);
+
+            TestPoll.Do(() => client.Silence());
+            TestPoll.WaitFor(() => !warning.IsRinging && !client.IsRinging);
         }
     }
 }
