@@ -9,6 +9,7 @@ namespace LANROTEC.ZALBETO.UI.Client
     using System.Threading.Tasks;
     using LANROTEC.ZALBETO.Common;
     using LANROTEC.ZALBETO.IService;
+    using IBulkDbService = LANROTEC.ZALBETO.IService.IBulkDbService;
     using LANROTEC.Thick.Blowing.IService;
     using LANROTEC.Thick.Base.UI;
     using LANROTEC.ControlLibrary;
@@ -339,7 +340,7 @@ namespace LANROTEC.ZALBETO.UI.Client
             this.blowingDetectService = blowingDetectService;
 
             BindingOperations.SetBinding(this.heatCell, nameof(this.heatCell.Kp), this, nameof(this.Kp));
-            BindingOperations.SetBinding(this.feedback, nameof(this.feedback.MaxHeat), this, nameof(this.MaxHeat));
+            BindingOperations.SetBinding(this.heatCell, nameof(this.heatCell.MaxHeat), this, nameof(this.MaxHeat));
             BindingOperations.SetBinding(this.heatBuf, nameof(this.heatBuf.HeatEffectCurve), this, nameof(this.HeatEffectCurve));
             BindingOperations.SetBinding(blowingService, nameof(blowingService.OrgBoltNo), this, nameof(this.OrgBoltNo));
             BindingOperations.SetBinding(blowingService, nameof(blowingService.Map), () =>

@@ -1,4 +1,5 @@
 using LANROTEC.ZALBETO.Common;
+using MyMath = LANROTEC.ZALBETO.Common.MyMath;
 using LANROTEC.Thick.Blowing.IService;
 using GalaSoft.MvvmLight.Command;
 using LiveCharts;

@@ -12,6 +12,7 @@ using LiveCharts.Configurations;
 using Misc;
 using MyMath = LANROTEC.ZALBETO.Common.MyMath;
 using LANROTEC.ZALBETO.IService;
+using IBulkDbService = LANROTEC.ZALBETO.IService.IBulkDbService;
 using LANROTEC.Thick.Blowing.IService;
 using PropertyChanged;
 
@@ -230,7 +231,7 @@ namespace LANROTEC.ZALBETO.UI.Client
                     }
                     // Raised whether or not a frame was found.
                     this.FrameUpdated?.Invoke();
-                });
+                }, null);
             }
             else
             {
@@ -283,7 +284,7 @@ namespace LANROTEC.ZALBETO.UI.Client
                         this.IsVaild = false;
                     }
                     this.FrameUpdated?.Invoke();
-                });
+                }, null);
             }
         }
         private void Next()
@@ -384,7 +385,7 @@ namespace LANROTEC.ZALBETO.UI.Client
 
         public int[] GetHeats()
         {
-            return this.PVs.ToArray();
+            return this.Heats.ToArray();
         }
 
         private int[] GetPVs()

@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight.Command;
 using LiveCharts;
 using LiveCharts.Configurations;
-using LiveCharts.Defaults;
 using Misc;
 using PropertyChanged;
 using System;

@@ -70,7 +70,7 @@ namespace Misc
         /// <summary>
         /// src.srcProp 复制到 dst.dstProp, 立刻一次, 之后每次改变
         /// </summary>
-        public static void SetBinding(INotifyPropertyChanged src, string srcProp, object dst, string dstProp)
+        public static void SetBinding(this INotifyPropertyChanged src, string srcProp, object dst, string dstProp)
         {
             SetBinding(src, srcProp, dst, dstProp, BindingMode.OneWay);
         }
@@ -114,6 +114,8 @@ namespace Misc
         static void Copy(object src, string srcProp, object dst, string dstProp)
         {
             var dpi = dst.GetType().GetProperty(dstProp);
+            if (!dpi.CanWrite)
+                return;
             object v = PropertiesManager.ConvertTo(src.GetValue(srcProp), dpi.PropertyType);
             if (!Equals(dpi.GetValue(dst), v))
                 dpi.SetValue(dst, v);

@@ -41,8 +41,8 @@ namespace LANROTEC.ZALBETO.Server
                 {
                     MaxR = r;
                     MaxMin = LastHeatDiffMaxMin;
-                    MaxR_Id0 = d_last.thickHeat.ID;
-                    MaxR_Id1 = d.thickHeat.ID;
+                    MaxR_Id0 = d.thickHeat.ID;
+                    MaxR_Id1 = d_last.thickHeat.ID;
                     MaxR_Time = d.thickHeat.Time;
                     Misc.MyMath.Linest(heatpercents_diff, thickpercents_diff, out double kp, out double b);
                     BestKp = kp;

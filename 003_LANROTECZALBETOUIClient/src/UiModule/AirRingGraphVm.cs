@@ -373,7 +373,7 @@ namespace LANROTEC.ZALBETO.UI.Client.UiModule
                 if (w.FileName.Length > 30) { Window_WarningTip.Show("异常", "产品名称 > 30字符", TimeSpan.FromSeconds(2)); return; }
 
                 mFeedback.SaveHeats(w.FileName);
-                Window_Tip.Show("加载成功", w.FileName, TimeSpan.FromSeconds(2));
+                Window_Tip.Show("保存成功", w.FileName, TimeSpan.FromSeconds(2));
             }
         }
 

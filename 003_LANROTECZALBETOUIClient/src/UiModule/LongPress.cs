@@ -18,7 +18,7 @@ namespace LANROTEC.ZALBETO.UI.Client.UiModule
             t.Interval = TimeSpan.FromSeconds(0.1);
 
             t_reset.Tick += T_reset_Tick;
-            t.Interval = TimeSpan.FromSeconds(0.1);
+            t_reset.Interval = TimeSpan.FromSeconds(0.1);
         }
 
         /// <summary>

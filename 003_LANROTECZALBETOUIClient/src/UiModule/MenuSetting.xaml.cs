@@ -1,5 +1,3 @@
-using LANROTEC.ControlLibrary.Presentation.Controls.Device;
-using LANROTEC.ControlLibrary.ServiceAgent;
 using LANROTEC.ZALBETO.UI.Client.UiModule;
 using MultiLayout;
 using Unity;
