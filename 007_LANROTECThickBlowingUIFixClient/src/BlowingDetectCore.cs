@@ -1,6 +1,5 @@
 using LANROTEC.Thick.Base.IService;
 using LANROTEC.Thick.Blowing.IService;
-using MISC;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -12,7 +12,6 @@ using System.IO;
 
 using LANROTEC.AppHelper;
 using System.Windows;
-using LANROTEC.Thick.Blowing.Model;
 using LANROTEC.ControlLibrary;
 using Misc;
 
@@ -738,7 +737,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
                         c -= NBolts;
 
                     // A frame starts only at an InCV sample whose rotation count differs from the
-                    // last frame's. Samples that are not InCV go into the current frame.
+                    // last frame's. Samples that are not InCV go into the current frame, if any.
                     if (thkCell.InCV && (lastBolt == -1 || lastRotationCnt != thkCell.RotationCnt))
                     {
                         lastRotationCnt = thkCell.RotationCnt;
@@ -756,6 +755,10 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
 
                         lastBolt = -1;
                     }
+
+                    // Samples before the first frame belong to no frame.
+                    if (curFrame == null)
+                        continue;
 
                     // Consecutive samples on the same bolt are averaged together. A change of bolt
                     // restarts the average.

@@ -6,7 +6,6 @@ using LANROTEC.ControlLibrary;
 using LANROTEC.Thick.Blowing.IService;
 using GalaSoft.MvvmLight.Command;
 using LiveCharts;
-using LiveCharts.Definitions.Series;
 using LiveCharts.Wpf;
 using LiveCharts.Configurations;
 using Microsoft.Win32;

@@ -1,3 +1,4 @@
+using BriveNia;
 using LANROTEC.Thick.Base.Common;
 using LANROTEC.Thick.Base.IService;
 using LANROTEC.ControlLibrary;

@@ -1,8 +1,7 @@
-using Lanrotec.ControlLibrary;
+using LANROTEC.ControlLibrary;
 using LANROTEC.Thick.Blowing.Common;
 using LANROTEC.Thick.Blowing.IService;
 using LANROTEC.Thick.Base;
-using Lanrotec.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -153,7 +152,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
             // The helper dialog starts from the current K, and K changes only if the dialog
             // returns true.
             wd.Init(this.Param.K);
-            wd.Owner = Lanrotec.ControlLibrary.COMMON.GetWindow((System.Windows.UIElement)this.listview_profile);
+            wd.Owner = LANROTEC.ControlLibrary.COMMON.GetWindow((System.Windows.UIElement)this.listview_profile);
             if (wd.ShowDialog() == true)
             {
                 this.Param.K = wd.A;
@@ -177,7 +176,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
             // The legend binds to the unapplied local Param, so it shows edits that have not been
             // applied yet.
             wd.DataContext = this.Param;
-            wd.Owner = Lanrotec.ControlLibrary.COMMON.GetWindow((System.Windows.UIElement)this.listview_profile);
+            wd.Owner = LANROTEC.ControlLibrary.COMMON.GetWindow((System.Windows.UIElement)this.listview_profile);
             wd.ShowDialog();
         }
     }

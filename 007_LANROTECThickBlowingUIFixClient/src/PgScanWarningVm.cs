@@ -6,7 +6,7 @@ using Misc;
 using PropertyChanged;
 using System;
 using System.ComponentModel;
-using Lanrotec.ControlLibrary;
+using LANROTEC.ControlLibrary;
 
 namespace LANROTEC.Thick.Blowing.UI.Fix.Client
 {

@@ -1,4 +1,4 @@
-using Lanrotec.ControlLibrary;
+using LANROTEC.ControlLibrary;
 using System.Windows;
 using System.Windows.Controls;
 

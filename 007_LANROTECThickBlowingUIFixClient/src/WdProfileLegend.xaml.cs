@@ -1,5 +1,5 @@
 using LANROTEC.Thick.Blowing.Common;
-using Lanrotec.ControlLibrary;
+using LANROTEC.ControlLibrary;
 using System.Windows;
 using System.Windows.Controls;
 

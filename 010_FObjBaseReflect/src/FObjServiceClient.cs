@@ -26,12 +26,14 @@ namespace FObjBase
 
         public FObjServiceClient(uint serviceId, string connName) : base(0)
         {
+            //客户端对象在轮询线程创建; 连接的通知也在这个线程
+            var pollModule = PollModule.Current;
             ID = CurrObjSys.AllocClientID();
             mServerID = serviceId;
             mConn = FObjServiceClientManager.Instance.GetConn(connName, CurrObjSys);
             //已经连接的, 也通知一次
             if (mConn.IsConnected)
-                PollModule.Current.Post(() => ConnectNotify(mConn));
+                pollModule.Post(() => ConnectNotify(mConn));
         }
 
         protected void NotifyPropertyChanged([CallerMemberName] string propertyName = "")

@@ -152,7 +152,14 @@ namespace LiveCharts.Wpf
 
     public class CartesianChart : Control
     {
-        public SeriesCollection Series { get; set; } = new SeriesCollection();
+        public static readonly DependencyProperty SeriesProperty =
+            DependencyProperty.Register(nameof(Series), typeof(SeriesCollection), typeof(CartesianChart), new PropertyMetadata(new SeriesCollection()));
+
+        public SeriesCollection Series
+        {
+            get { return (SeriesCollection)GetValue(SeriesProperty); }
+            set { SetValue(SeriesProperty, value); }
+        }
     }
 
     public static class Extentions

@@ -12,7 +12,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client.Themes
         static Colors()
         {
             // Loaded once, on first use of this class.
-            var resourceDictionary = new ResourceDictionary() { Source = new Uri("pack://application:,,,/LANROTEC.Thick.Blowing.UI;component/Themes/Colors.xaml") };
+            var resourceDictionary = new ResourceDictionary() { Source = new Uri("pack://application:,,,/LANROTEC.Thick.Blowing.UI.Fix.Client;component/Themes/Colors.xaml") };
 
             AreaColors = new List<Brush>();
             // Fixed at five: keys Brushes.ChartArea0 to Brushes.ChartArea4 must exist; a missing

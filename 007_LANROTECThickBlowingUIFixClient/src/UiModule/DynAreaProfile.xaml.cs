@@ -1,4 +1,3 @@
-using LANROTEC.AppHelper.Blowing;
 using LANROTEC.ControlLibrary;
 using LANROTEC.Thick.Base;
 using LANROTEC.Thick.Blowing.Common;

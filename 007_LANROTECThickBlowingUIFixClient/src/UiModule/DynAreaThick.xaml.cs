@@ -1,4 +1,3 @@
-using LANROTEC.AppHelper.Blowing;
 using LANROTEC.Thick.Base.Common;
 using LANROTEC.Thick.Base.IService;
 using LANROTEC.Thick.Blowing.Common;

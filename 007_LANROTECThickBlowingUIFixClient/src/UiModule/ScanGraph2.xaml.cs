@@ -12,8 +12,6 @@ using LiveCharts.Configurations;
 using GalaSoft.MvvmLight;
 using LANROTEC.Thick.Blowing.Common;
 using GalaSoft.MvvmLight.Messaging;
-using LANROTEC.Thick.BlowingFix.WPF;
-using LiveCharts.Defaults;
 using LANROTEC.Thick.Base.UI;
 
 namespace LANROTEC.Thick.Blowing.UI.Fix.Client.UiModule

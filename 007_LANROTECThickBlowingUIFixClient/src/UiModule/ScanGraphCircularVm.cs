@@ -97,7 +97,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client.UiModule
             {
                 UpdateId();
             }
-            else if (e.PropertyName == nameof(bulkDb.IsConnected))
+            else if (e.PropertyName == nameof(FObjServiceClient.IsConnected))
             {
                 // Only a reconnect refetches. A disconnect leaves the last frame on screen.
                 if ((this.bulkDb as FObjServiceClient).IsConnected)

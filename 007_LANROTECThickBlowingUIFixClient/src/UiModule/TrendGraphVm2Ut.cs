@@ -512,6 +512,11 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client.UiModule
             YMin = -YMax;
         }
 
+        private string FormatY(double y)
+        {
+            return y.ToString("F1");
+        }
+
         private string FormatX(double x)
         {
             // The cast truncates, so 3.9 labels as point 3. Axis positions outside the data get an

@@ -1,5 +1,3 @@
-using LANROTEC.Thick.Blowing.UI.Fix.Client.CWZ;
-using LANROTEC.Thick.Blowing.UI.Fix.UI;
 using MultiLayout.UiModule;
 using System;
 using System.Windows.Controls;

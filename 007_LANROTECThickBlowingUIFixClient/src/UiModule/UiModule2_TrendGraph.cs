@@ -1,5 +1,3 @@
-using LANROTEC.Thick.Blowing.UI.Fix.Client.UiModule.Graph;
-using MISC;
 using MultiLayout.UiModule;
 using System;
 using System.Windows;
