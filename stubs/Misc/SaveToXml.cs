@@ -60,7 +60,11 @@ namespace Misc
             XElement x = new XElement(name);
             foreach (var pname in obj.GetSavePropertyNames())
             {
-                object v = obj.GetType().GetProperty(pname).GetValue(obj);
+                //没有的属性不保存
+                var pi = obj.GetType().GetProperty(pname);
+                if (pi == null)
+                    continue;
+                object v = pi.GetValue(obj);
                 if (v is ISaveToXml item)
                     x.Add(ToXml(pname, item));
                 else if (v is IList list && !(v is Array))
