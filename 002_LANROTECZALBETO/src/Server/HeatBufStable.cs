@@ -25,6 +25,8 @@ namespace LANROTEC.ZALBETO.Server
             }
 
             GetPercentDatas3(d, d_last, out double[] thickpercents_diff, out double[] heatpercents_diff);
+            //加热量按整数倍放大到螺栓, 可能比厚度短
+            thickpercents_diff = thickpercents_diff.Take(heatpercents_diff.Length).ToArray();
             CalR(thickpercents_diff, heatpercents_diff, out bool[] isStable);
             LastHeatDiffMaxMin = (int)MyMath.CalMaxMin(heatpercents_diff);
             double r = Misc.MyMath.Correl(thickpercents_diff, heatpercents_diff);
