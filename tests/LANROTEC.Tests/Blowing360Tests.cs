@@ -42,13 +42,7 @@ namespace LANROTEC.Tests
             Assert.Equal(0.88, frame.Thicks[9], 2);
             Assert.Equal(0.88, frame.Thicks[20], 2);
 
-            FObjServiceClientManager.Instance.ConnAddrs.Add(new ConnAddr { ConnName = "blowing008", Addr = $"127.0.0.1:{port}" });
-            var bulk = TestPoll.Get(() => new BulkDbServiceClient(30012, "blowing008"));
-            TestPoll.WaitFor(() => bulk.IsConnected && bulk.LastScanDataId >= 1);
-            Pack_GetFrameReponse stored = null;
-            TestPoll.Do(() => bulk.GetFrame(new Pack_GetFrameRequest { Id = bulk.LastScanDataId, Mix = 1 }, (ctx, ret) => stored = (Pack_GetFrameReponse)ret, null));
-            TestPoll.WaitFor(() => stored != null);
-            Assert.Equal(1.76, stored.scanData.Thicks[13], 2);
+            Assert.Equal(1.76, BlowingTests.StoredFrame(port).Thicks[13], 2);
 
             //the board grants no licence, so the alarm rings and the lamp output (bit 3) is driven low
             Assert.True(TestPoll.Get(() => gage.warning.IsRinging));

@@ -57,13 +57,21 @@ namespace LANROTEC.Tests
             Assert.Equal(0.88, frame.Thicks[n / 4], 2);
             Assert.Equal(1.76, frame.Thicks[n * 3 / 4], 2);
 
-            FObjServiceClientManager.Instance.ConnAddrs.Add(new ConnAddr { ConnName = "blowing006", Addr = $"127.0.0.1:{port}" });
-            var bulk = TestPoll.Get(() => new BulkDbServiceClient(30012, "blowing006"));
+            Assert.Equal(0.88, StoredFrame(port).Thicks[n / 4], 2);
+        }
+
+        /// <summary>
+        /// The newest frame, read back from the server at port by the BulkDb client.
+        /// </summary>
+        public static Lc_ScanData StoredFrame(int port)
+        {
+            FObjServiceClientManager.Instance.ConnAddrs.Add(new ConnAddr { ConnName = "blowing" + port, Addr = $"127.0.0.1:{port}" });
+            var bulk = TestPoll.Get(() => new BulkDbServiceClient(30012, "blowing" + port));
             TestPoll.WaitFor(() => bulk.IsConnected && bulk.LastScanDataId >= 1);
             Pack_GetFrameReponse stored = null;
             TestPoll.Do(() => bulk.GetFrame(new Pack_GetFrameRequest { Id = bulk.LastScanDataId, Mix = 1 }, (ctx, ret) => stored = (Pack_GetFrameReponse)ret, null));
             TestPoll.WaitFor(() => stored != null);
-            Assert.Equal(0.88, stored.scanData.Thicks[n / 4], 2);
+            return stored.scanData;
         }
 
         [Fact]
