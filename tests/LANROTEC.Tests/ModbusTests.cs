@@ -45,8 +45,12 @@ namespace LANROTEC.Tests
             mapper.Start();
             WaitFor(() => mapper.Client.IsConnected);
 
-            mapper.SetNameData(this, nameof(Temp), 12.5f);
-            WaitFor(() => (float)RegTypeConverter.ToObject(new[] { plc.Regs[10], plc.Regs[11] }, REG_TYPE.FLOAT, 1) == 12.5f);
+            //a write queued while the connection is being set up is dropped, so it is repeated
+            WaitFor(() =>
+            {
+                mapper.SetNameData(this, nameof(Temp), 12.5f);
+                return (float)RegTypeConverter.ToObject(new[] { plc.Regs[10], plc.Regs[11] }, REG_TYPE.FLOAT, 1) == 12.5f;
+            });
 
             lock (plc)
             {

@@ -104,8 +104,12 @@ namespace LANROTEC.Tests
             });
             TestPoll.WaitFor(() => proxy.IsConnectedWithPLC);
 
-            TestPoll.Do(() => furnace.TempSV = 55.5f);
-            TestPoll.WaitFor(() => (float)RegTypeConverter.ToObject(new[] { plc.Regs[100], plc.Regs[101] }, REG_TYPE.FLOAT, 1) == 55.5f);
+            //a write queued while the connection is being set up is dropped, so it is repeated
+            TestPoll.WaitFor(() =>
+            {
+                furnace.TempSV = 55.5f;
+                return (float)RegTypeConverter.ToObject(new[] { plc.Regs[100], plc.Regs[101] }, REG_TYPE.FLOAT, 1) == 55.5f;
+            });
 
             lock (plc)
                 Array.Copy((ushort[])RegTypeConverter.ToRegs(20.25f, REG_TYPE.FLOAT, 1), 0, plc.Regs, 102, 2);

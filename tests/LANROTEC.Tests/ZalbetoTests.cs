@@ -79,33 +79,33 @@ namespace LANROTEC.Tests
         {
             string dir = SQLiteTests.TempDir();
             var plc = Plc(dir);
-            FeedbackHeat feedback = null;
+            int undone = 0, redone = 0, loaded = 0;
+            object names = null;
+            //all on the poll thread, so the PLC's first read-back (3 s after start) cannot come between
             TestPoll.Do(() =>
             {
                 Environment.CurrentDirectory = dir;
-                feedback = new FeedbackHeat();
+                var feedback = new FeedbackHeat();
                 var cell = feedback.mHeatCell;
                 cell.ModifyPreHeats(System.Linq.Enumerable.Repeat(30, 20).ToArray());
                 cell.HeatApply();
                 cell.ModifyPreHeats(System.Linq.Enumerable.Repeat(40, 20).ToArray());
                 cell.HeatApply();
-            });
-            var heatCell = feedback.mHeatCell;
-            TestPoll.Do(() => feedback.Undo());
-            Assert.Equal(30, heatCell.PreHeats[0]);
-            TestPoll.Do(() => feedback.Redo());
-            Assert.Equal(40, heatCell.PreHeats[0]);
+                feedback.Undo();
+                undone = cell.PreHeats[0];
+                feedback.Redo();
+                redone = cell.PreHeats[0];
 
-            TestPoll.Do(() => feedback.SaveHeats("PE-40"));
-            object names = null;
-            TestPoll.Do(() => feedback.GetHeatsFileList((ctx, ret) => names = ret, null));
-            Assert.Contains("PE-40", (List<string>)names);
-            TestPoll.Do(() =>
-            {
-                heatCell.ClearPreHeats();
+                feedback.SaveHeats("PE-40");
+                feedback.GetHeatsFileList((ctx, ret) => names = ret, null);
+                cell.ClearPreHeats();
                 feedback.LoadHeatsFile("PE-40");
+                loaded = cell.PreHeats[19];
             });
-            Assert.Equal(40, heatCell.PreHeats[19]);
+            Assert.Equal(30, undone);
+            Assert.Equal(40, redone);
+            Assert.Contains("PE-40", (List<string>)names);
+            Assert.Equal(40, loaded);
             Assert.Contains("PE-40", File.ReadAllText(Path.Combine(dir, "marks.json")));
         }
 

@@ -42,9 +42,9 @@ namespace LANROTEC.OBJComponents.Client
             base.ConnectNotify(from);
             if (from.IsConnected)
             {
+                CurrObjSys.SenseConfigEx(mConn, mServerID, ID, 0xffffffff, SENSE_CONFIG.ADD);
                 CurrObjSys.GetValueEx(mConn, mServerID, ID, BUFFER_OBJ_INTERFACE.GET_PARAMS);
                 CurrObjSys.GetValueEx(mConn, mServerID, ID, BUFFER_OBJ_INTERFACE.GET_STATUS);
-                CurrObjSys.SenseConfigEx(mConn, mServerID, ID, 0xffffffff, SENSE_CONFIG.ADD);
             }
         }
 

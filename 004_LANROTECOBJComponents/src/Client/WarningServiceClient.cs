@@ -50,8 +50,9 @@ namespace LANROTEC.OBJComponents.Client
             base.ConnectNotify(from);
             if (from.IsConnected)
             {
-                CurrObjSys.GetValueEx(mConn, mServerID, ID, WARNING_OBJ_INTERFACE.GET_PARAMS);
+                //先订阅, 再读取, 之间的改变不会丢失
                 CurrObjSys.SenseConfigEx(mConn, mServerID, ID, 0xffffffff, SENSE_CONFIG.ADD);
+                CurrObjSys.GetValueEx(mConn, mServerID, ID, WARNING_OBJ_INTERFACE.GET_PARAMS);
             }
         }
 
