@@ -143,6 +143,14 @@ namespace LANROTEC.Tests
             }
         }
 
+        static GetRecordReponse<LanrotecData_WarningHistory> ReadReasons(WarningServiceClient client)
+        {
+            GetRecordReponse<LanrotecData_WarningHistory> reasons = null;
+            TestPoll.Do(() => client.ReasonList.GetRecord(10, (ctx, ret) => reasons = (GetRecordReponse<LanrotecData_WarningHistory>)ret, null));
+            TestPoll.WaitFor(() => reasons != null);
+            return reasons;
+        }
+
         [Fact]
         public void WarningClientSeesRingingAndReadsTheActiveReasons()
         {
@@ -157,13 +165,12 @@ namespace LANROTEC.Tests
             });
             var client = TestPoll.Get(() => new WarningServiceClient(20100, "warning"));
             TestPoll.WaitFor(() => client.IsConnected);
+            //a reply means the server has taken the subscriptions sent before the call
+            Assert.Null(ReadReasons(client).Items);
 
             TestPoll.Do(() => warning.Add(7, "风环断线", ERR_STATE.ON));
             TestPoll.WaitFor(() => client.IsRinging && client.ReasonList.Count == 1);
-            GetRecordReponse<LanrotecData_WarningHistory> reasons = null;
-            TestPoll.Do(() => client.ReasonList.GetRecord(10, (ctx, ret) => reasons = (GetRecordReponse<LanrotecData_WarningHistory>)ret, null));
-            TestPoll.WaitFor(() => reasons != null);
-            Assert.Equal("风环断线", reasons.Items.Single().Description);
+            Assert.Equal("风环断线", ReadReasons(client).Items.Single().Description);
 
             TestPoll.Do(() => client.Silence());
             TestPoll.WaitFor(() => !warning.IsRinging && !client.IsRinging);
