@@ -265,9 +265,10 @@ namespace FObjBase
                             s.Connect(ep);
                             socket = s;
                             IsConnected = true;
-                            PollModule.Current.Post(NotifyClients);
+                            //等客户端处理完通知, 再改变连接状态
+                            PollModule.Current.Dispatcher.Invoke(new Action(NotifyClients));
                             Receive();
-                            PollModule.Current.Post(NotifyClients);
+                            PollModule.Current.Dispatcher.Invoke(new Action(NotifyClients));
                         }
                         catch (SocketException)
                         {
