@@ -260,7 +260,7 @@ namespace BriveNia
             double phase = (t - startTime).TotalSeconds / Param.FramePeriodSec;
             if (Param.IsRotate360)
                 return 360 * (phase - Math.Floor(phase));
-            phase = phase % 2;
+            phase -= 2 * Math.Floor(phase / 2);
             return phase < 1 ? phase * Param.SwingAngle : (2 - phase) * Param.SwingAngle;
         }
 

@@ -19,15 +19,15 @@ namespace LANROTEC.Tests
     public class BlowingTests
     {
         /// <summary>
-        /// A gauge folder whose board stand-in turns fast, with film that reaches the probe 1 s after the frame.
+        /// A gauge folder whose board stand-in turns fast, with film that reaches the probe 3 s after the frame, more than a frame period.
         /// </summary>
         public static string GaugeDir(bool isRotate360, int[] ads, int port)
         {
             string dir = Path.Combine(SQLiteTests.TempDir(), "Gage1");
             Directory.CreateDirectory(dir);
-            var param = new LanrotecAD7Param { IsRotate360 = isRotate360, FramePeriodSec = 2, FilmSpeed = 60, FilmLength = 1, ADs = ads };
+            var param = new LanrotecAD7Param { IsRotate360 = isRotate360, FramePeriodSec = 2, FilmSpeed = 60, FilmLength = 3, ADs = ads };
             File.WriteAllText(Path.Combine(dir, "lanrotecad7.json"), JsonConvert.SerializeObject(param));
-            File.WriteAllText(Path.Combine(dir, isRotate360 ? "blowingdetect360.json" : "blowingdetect.json"), "{\"FilmLength\":1,\"RAngle\":337,\"RollPerimeter\":314,\"DefaultRPeriod\":\"00:00:02\",\"LimitSignTime\":\"00:00:00.1\"}");
+            File.WriteAllText(Path.Combine(dir, isRotate360 ? "blowingdetect360.json" : "blowingdetect.json"), "{\"FilmLength\":3,\"RAngle\":337,\"RollPerimeter\":314,\"DefaultRPeriod\":\"00:00:02\",\"LimitSignTime\":\"00:00:00.1\"}");
             File.WriteAllText(Path.Combine(dir, "system.json"), "{\"LocalEP\":\"127.0.0.1:" + port + "\"}");
             return dir;
         }
