@@ -140,5 +140,14 @@ namespace LANROTEC.Tests
                 Environment.CurrentDirectory = old;
             }
         }
+
+        [Fact]
+        public void BestMoveCanBeMinusOne()
+        {
+            double[] data1 = System.Linq.Enumerable.Range(0, 40).Select(i => Math.Sin(i * Math.PI / 10)).ToArray();
+            MyMath.CalBestMove(data1, MyMath.Move(data1, 1), 0.1, out int move, out double maxr);
+            Assert.Equal(-1, move);
+            Assert.Equal(1, maxr, 6);
+        }
     }
 }

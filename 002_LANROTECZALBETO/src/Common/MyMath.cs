@@ -391,10 +391,8 @@ namespace LANROTEC.ZALBETO.Common
             {
                 var move_data2 = MyMath.Move(data2, mv);
                 var r = data1.Correl(move_data2);
-                // A move of -1 doubles as the "nothing picked yet" flag. If the first shift is -1,
-                // the next shift is also taken as the first pick, even when its correlation is
-                // lower.
-                if (data2_move_max == -1)
+                // The first shift of the range is the first pick; every later one competes on its correlation.
+                if (mv == -range)
                 {
                     R_max = r;
                     data2_move_max = mv;
@@ -436,7 +434,7 @@ namespace LANROTEC.ZALBETO.Common
             {
                 var move_data2 = MyMath.Move(data2, mv);
                 var r = data1.Correl(move_data2);
-                if (data2_move_max == -1)
+                if (mv == -range)
                 {
                     R_max = r;
                     data2_move_max = mv;
