@@ -88,6 +88,17 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
             LanrotecLayoutManager.NavigationService = frame.NavigationService;
             frame.Navigate(new Page() { Content = gages });
             MainWindow = new Window() { Title = "测厚仪", Content = frame, WindowState = manager.layout.WindowState };
+            //记录过的位置尺寸 (WdMainConfig)
+            var rect = manager.layout.Rect;
+            if (rect != new LanrotecLayout().Rect)
+            {
+                MainWindow.Left = rect.X;
+                MainWindow.Top = rect.Y;
+                MainWindow.Width = rect.Width;
+                MainWindow.Height = rect.Height;
+            }
+            //报警原因窗口可能从未显示, 关闭主窗口就退出
+            ShutdownMode = ShutdownMode.OnMainWindowClose;
             MainWindow.Show();
         }
     }
