@@ -45,5 +45,10 @@ namespace LANROTEC.ZALBETO.UI.Client
         {
 
         }
+
+        private void btnBackClick(object sender, RoutedEventArgs e)
+        {
+            NavigationService.GoBack();
+        }
     }
 }

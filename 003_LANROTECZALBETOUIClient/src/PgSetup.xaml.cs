@@ -41,6 +41,11 @@ namespace LANROTEC.ZALBETO.UI.Client
         {
 
         }
+
+        private void btnBackClick(object sender, RoutedEventArgs e)
+        {
+            NavigationService.GoBack();
+        }
         #endregion
     }
 }

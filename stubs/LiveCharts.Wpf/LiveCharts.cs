@@ -8,6 +8,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media;
 using LiveCharts.Configurations;
 
@@ -109,9 +110,25 @@ namespace LiveCharts.Wpf
 {
     public class Series : FrameworkElement
     {
+        public static readonly DependencyProperty ValuesProperty =
+            DependencyProperty.Register(nameof(Values), typeof(IChartValues), typeof(Series));
+
+        public static readonly DependencyProperty ConfigurationProperty =
+            DependencyProperty.Register(nameof(Configuration), typeof(object), typeof(Series));
+
         public string Title { get; set; }
-        public IChartValues Values { get; set; }
-        public object Configuration { get; set; }
+
+        public IChartValues Values
+        {
+            get { return (IChartValues)GetValue(ValuesProperty); }
+            set { SetValue(ValuesProperty, value); }
+        }
+
+        public object Configuration
+        {
+            get { return GetValue(ConfigurationProperty); }
+            set { SetValue(ConfigurationProperty, value); }
+        }
         public double StrokeThickness { get; set; }
         public Brush Stroke { get; set; }
         public Brush Fill { get; set; }
@@ -154,6 +171,20 @@ namespace LiveCharts.Wpf
     {
         public static readonly DependencyProperty SeriesProperty =
             DependencyProperty.Register(nameof(Series), typeof(SeriesCollection), typeof(CartesianChart), new PropertyMetadata(new SeriesCollection()));
+
+        /// <summary>
+        /// 每个图自己的序列; XAML 里写的序列绑定到图的 DataContext
+        /// </summary>
+        public CartesianChart()
+        {
+            var series = new SeriesCollection();
+            series.CollectionChanged += (s, e) =>
+            {
+                foreach (Series item in e.NewItems ?? new Series[0])
+                    item.SetBinding(DataContextProperty, new Binding(nameof(DataContext)) { Source = this });
+            };
+            Series = series;
+        }
 
         public SeriesCollection Series
         {
