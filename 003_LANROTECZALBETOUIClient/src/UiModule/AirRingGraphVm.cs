@@ -326,7 +326,22 @@ namespace LANROTEC.ZALBETO.UI.Client.UiModule
             }
         }
 
-        public double MaxHeat { get { return maxHeat; } }
+        public double MaxHeat
+        {
+            get { return maxHeat; }
+            private set
+            {
+                // The Y windows and step are computed from this value, so they are raised alongside it.
+                if (maxHeat == value) return;
+                maxHeat = value;
+                NotifyPropertyChanged("YMax");
+                NotifyPropertyChanged("YMin");
+                NotifyPropertyChanged("YStep");
+                NotifyPropertyChanged("YMaxOffset");
+                NotifyPropertyChanged("YMinOffset");
+                NotifyPropertyChanged("MaxHeat");
+            }
+        }
 
         /// <summary>
         /// -1 means no bolt is selected. Apply and Clear reset it to this value.

@@ -46,5 +46,14 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client.UiModule
         {
             trendGraphVm2.ToNewest();
         }
+
+        private void btnSearchClick(object sender, RoutedEventArgs e)
+        {
+            if (!System.DateTime.TryParse(textBox_time.Text, out System.DateTime time))
+            {
+                return;
+            }
+            trendGraphVm2.Seatch(time);
+        }
     }
 }
