@@ -35,7 +35,7 @@ namespace LANROTEC.ControlLibrary.Converter
             }
             else
             {
-                return null;
+                return Binding.DoNothing;
                 // ConvertBack()使用顺序在Convert()之后，Convert()返回false时
                 // ConvertBack()返回null会导致该属性的Set方法被调用
                 // 如果判断的属性有sender参数，会触发不可预知的效果
