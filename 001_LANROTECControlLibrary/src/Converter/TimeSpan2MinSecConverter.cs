@@ -25,8 +25,18 @@ namespace LANROTEC.ControlLibrary.Converter
         {
             string text = (string)value;
             double d;
-            // Input is read as decimal minutes, not mm:ss, so "1:30" fails to parse and falls
-            // back.
+            // Input is read as mm:ss, as the full TimeSpan string, or as decimal minutes.
+            string[] parts = text == null ? new string[0] : text.Split(':');
+            int m, s;
+            if (parts.Length == 2 && int.TryParse(parts[0], out m) && int.TryParse(parts[1], out s))
+            {
+                return new TimeSpan(0, m, s);
+            }
+            TimeSpan full;
+            if (parts.Length > 2 && TimeSpan.TryParse(text, out full))
+            {
+                return full;
+            }
             if (double.TryParse(text, out d))
             {
                 TimeSpan time = new TimeSpan((long)(10000 * 1000 * 60 * d));
