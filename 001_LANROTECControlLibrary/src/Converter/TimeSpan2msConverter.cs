@@ -14,9 +14,9 @@ namespace LANROTEC.ControlLibrary.Converter
         {
             string text = (string)value;
             int d;
-            // Only whole milliseconds are accepted; text with a decimal point or group separator
-            // fails to parse.
-            if (int.TryParse(text, out d))
+            // Only whole milliseconds are accepted; group separators are allowed, but text with a
+            // decimal point fails to parse.
+            if (int.TryParse(text, System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowThousands, System.Globalization.NumberFormatInfo.CurrentInfo, out d))
             {
                 TimeSpan time = new TimeSpan(10000L * d);
                 return time;
