@@ -66,6 +66,7 @@ namespace LANROTEC.ControlLibrary
             DataContext = this;
             timer = new DispatcherTimer();
             timer.Tick += new EventHandler(timer1_Tick);
+            Closed += (s, e) => { timer.Stop(); stopMusic(); if (Current == this) Current = null; };
         }
 
         /// <summary>
