@@ -106,7 +106,7 @@ namespace LANROTEC.ZALBETO.UI.Client
                 //加入随机数
                 testsrc[i] = Math.Sin(i * Math.PI / OrgLen) * 3 * tb + organization + (rand.NextDouble() - 0.5) * 1 - 6;
             }
-            // Kp must be set before the loop below, which reads it.
+            // Kp is read by the chart mapper when the chart draws.
             Kp = 3;
 
             var heats = new double[OrgLen];
@@ -133,9 +133,9 @@ namespace LANROTEC.ZALBETO.UI.Client
                 var thickPercent = 0d;
                 if (!double.IsNaN(thickI))
                 {
-                    // NaN thickness plots as 0. For example, thickness 153 with average 150 and Kp
-                    // 3 gives 3 / 150 * 100 * 3 = 6.
-                    thickPercent = (thickI - average) / average * 100 * Kp;
+                    // NaN thickness plots as 0. For example, thickness 153 with average 150 gives
+                    // 3 / 150 * 100 = 2, which the mapper scales by Kp 3 to 6.
+                    thickPercent = (thickI - average) / average * 100;
                 }
                 newTestSrc[i] = thickPercent;
             }
