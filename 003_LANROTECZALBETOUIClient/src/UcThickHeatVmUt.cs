@@ -195,9 +195,9 @@ namespace LANROTEC.ZALBETO.UI.Client
                 double c = 0;
                 if (!Double.IsNaN(thick))
                 {
-                    // Relative deviation in percent, scaled by Kp. With 153 against an average of
-                    // 150 this gives 2% * 3 = 6. A NaN reading stays 0 and sits on the baseline.
-                    c = (thick - Average) / Average * 100 * Kp;
+                    // Relative deviation in percent; the chart mapper applies Kp. With 153 against an
+                    // average of 150 this gives 2. A NaN reading stays 0 and sits on the baseline.
+                    c = (thick - Average) / Average * 100;
                 }
 
                 cal_thicks[index] = c;
