@@ -216,14 +216,12 @@ namespace LANROTEC.OBJComponents.Client
                     int items_firstID = e.EndingID;
                     int items_lastID = e.EndingID;
 
-                    int window_firstID = items_firstID;
-                    int window_lastID = GCurrPage * Size;
-                    int window_lastID2 = window_lastID + Size - 1;
+                    int window_firstID = GCurrPage * Size;
+                    int window_lastID = window_firstID + Size - 1;
 
-                    // Items whose ID is past the start of the current page are not pushed here.
-                    // The page catches up through the later poll fetch.
-                    if (window_lastID < window_firstID) return;
-                    if (window_lastID2 < items_lastID) return;
+                    // Items outside the current page are not pushed here.
+                    if (items_lastID < window_firstID) return;
+                    if (items_firstID > window_lastID) return;
 
                     push(items_lastID, (IList<T>)e.Items);
 
@@ -557,7 +555,8 @@ namespace LANROTEC.OBJComponents.Client
 
         public void Dispose()
         {
-
+            Buffer.BufferChanged -= Buffer_BufferChanged;
+            Buffer.PropertyChanged -= Buffer_PropertyChanged;
         }
         #endregion
 
