@@ -30,7 +30,7 @@ namespace LANROTEC.OBJComponents.Common
 
             if (pi != null)
             {
-                if (v.GetType() == pi.PropertyType)
+                if (v == null || v.GetType() == pi.PropertyType)
                 {
                     pi.SetValue(obj, v, null);
                 }
