@@ -81,9 +81,16 @@ namespace LANROTEC.OBJComponents.Server
 
                 }
             }
+            catch (FileNotFoundException)
+            {
+            }
+            catch (DirectoryNotFoundException)
+            {
+            }
             catch (Exception)
             {
-                
+                // The file could not be read completely; leave it untouched by later saves.
+                FilePath = null;
             }
         }
         void Save()
@@ -93,22 +100,30 @@ namespace LANROTEC.OBJComponents.Server
             if (!hasChanged)
                 return;
             hasChanged = false;
-            // An empty buffer deletes the file instead of writing one with only a header.
-            if (list.Count == 0)
+            try
             {
-                File.Delete(FilePath);
-                return;
+                // An empty buffer deletes the file instead of writing one with only a header.
+                if (list.Count == 0)
+                {
+                    File.Delete(FilePath);
+                    return;
+                }
+                // GB2312 must match the encoding used in Load.
+                using (StreamWriter sw = new StreamWriter(FilePath, false, Encoding.GetEncoding("GB2312")))
+                {
+                    // The header is taken from the first record. All records are assumed to share the
+                    // same columns.
+                    sw.WriteLine(list[0].GetHeader());
+                    for (int i = 0; i < list.Count; i++)
+                        sw.WriteLine(list[i].ToString());
+                    sw.Flush();
+                    sw.Close();
+                }
             }
-            // GB2312 must match the encoding used in Load.
-            using (StreamWriter sw = new StreamWriter(FilePath, false, Encoding.GetEncoding("GB2312")))
+            catch (Exception)
             {
-                // The header is taken from the first record. All records are assumed to share the
-                // same columns.
-                sw.WriteLine(list[0].GetHeader());
-                for (int i = 0; i < list.Count; i++)
-                    sw.WriteLine(list[i].ToString());
-                sw.Flush();
-                sw.Close();
+                // Keep the changes pending so the next tick tries again.
+                hasChanged = true;
             }
         }
 
