@@ -83,9 +83,9 @@ namespace LANROTEC.OBJComponents.Server
 
             // 添加对象映射
             var _objdict = addObjNames(pcfg);
-            // Replaces the dictionary instead of merging it, so after several config files only
-            // the last file's objects can be found by name.
-            ObjNames = _objdict;
+            // Merges this file's objects into the dictionary, so objects of every config file can be found by name.
+            if (_objdict != ObjNames)
+                foreach (var kv in _objdict) ObjNames[kv.Key] = kv.Value;
             // 绑定数据 PLC 数据 到 对应的属性
             foreach (var var in pcfg.Variables)
             {
