@@ -69,9 +69,8 @@ namespace LANROTEC.Thick.Base.Client
         // Exponential 方式插值
         private int AD2Value_E( int ad, AD2ValueFlag flag )
         {
-            // One point is enough to pass this check, but the j-1 lookup below then reads index -1
-            // and throws.
-            if( Curves.Count < 1 )
+            // Two points are needed to build a segment; fewer return -1.
+            if( Curves.Count < 2 )
                 return -1;
 
             if( ad < 0 )
