@@ -32,6 +32,7 @@ namespace LANROTEC.Thick.Base.Client
         #region properties 
         
         double _filmVelocity;
+        [JsonProperty]
         public double FilmVelocity
         {
             get => _filmVelocity;
@@ -47,6 +48,7 @@ namespace LANROTEC.Thick.Base.Client
             }
         }
         double _filmPosition;
+        [JsonProperty]
         public double FilmPosition
         {
             get => _filmPosition;
@@ -58,6 +60,7 @@ namespace LANROTEC.Thick.Base.Client
             }
         }
         bool _isRunning;
+        [JsonProperty]
         public bool IsRunning
         {
             get => _isRunning;
@@ -69,6 +72,7 @@ namespace LANROTEC.Thick.Base.Client
             }
         }
         double _vDistanceWithHeaderInUsed;
+        [JsonProperty]
         public double VDistanceWithHeaderInUsed
         {
             get => _vDistanceWithHeaderInUsed;
@@ -80,6 +84,7 @@ namespace LANROTEC.Thick.Base.Client
             }
         }
         double _vSensorOffsetInUsed;
+        [JsonProperty]
         public double VSensorOffsetInUsed
         {
             get => _vSensorOffsetInUsed;
@@ -91,6 +96,7 @@ namespace LANROTEC.Thick.Base.Client
             }
         }
         bool _HasReset;
+        [JsonProperty]
         public bool HasReset
         {
             get => _HasReset;
