@@ -71,7 +71,7 @@ namespace LANROTEC.Thick.Base.Common {
             curPos += 4;
             cnt += len;
 
-            if (value.Length < cnt)
+            if (value.Length - offset < cnt)
                 return false;
 
             byte[] bs_name = new byte[len];
@@ -84,7 +84,7 @@ namespace LANROTEC.Thick.Base.Common {
             curPos += 4;
             cnt += Num * 16;
 
-            if (value.Length < cnt)
+            if (value.Length - offset < cnt)
                 return false;
 
             // Name and parts are replaced only after every length check has passed, so a false
