@@ -264,9 +264,9 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
                 if (value.Length < total_length)
                     return false;
 
-                // A zero count leaves forwData null, not an empty array, so ToBytes on the same
-                // instance then fails on forwData.Length.
-                this.forwData = null;
+                // A zero count leaves forwData as an empty array, so ToBytes on the same
+                // instance can read forwData.Length.
+                this.forwData = new int[0];
                 if (count > 0)
                 {
                     this.forwData = new int[count];
@@ -289,8 +289,8 @@ namespace LANROTEC.Thick.Base.OBJ_INTERFACE
                 if (value.Length < total_length)
                     return false;
 
-                // As with forwData, a zero count leaves backwData null rather than empty.
-                this.backwData = null;
+                // As with forwData, a zero count leaves backwData empty rather than null.
+                this.backwData = new int[0];
                 if (count > 0)
                 {
                     this.backwData = new int[count];
