@@ -280,9 +280,9 @@ namespace LANROTEC.Thick.Base.Server
         // KLn(V0/V1) * 100% / (dV1 - dV0) + d0 = 原始温度                     
         private int AD2Value_E(int ad, AD2ValueFlag flag)
         {
-            // Returns -1 for an empty curve or a negative reading. Zero is raised to 1 to keep the
-            // logarithm finite.
-            if (Curves.Count < 1)
+            // Returns -1 for a curve with fewer than two points or a negative reading. Zero is raised
+            // to 1 to keep the logarithm finite.
+            if (Curves.Count < 2)
                 return -1;
 
 
