@@ -22,6 +22,9 @@ namespace LANROTEC.Thick.Base.Server
         private int[] boltADIndex = new int[NBOLTS_AD];
         private int[] boltADSum = new int[NBOLTS_AD];
         private int[] boltADCnt = new int[NBOLTS_AD];
+        // Bolts closed on the same sample before the one returned through the out parameters.
+        private List<int> extraBoltIndex = new List<int>();
+        private List<int> extraBoltAD = new List<int>();
 
         public DynBoltAD(IBoltMapBase boltmap)
         {
@@ -49,6 +52,8 @@ namespace LANROTEC.Thick.Base.Server
             boltAD = MyBase.NULL_VALUE;
             boltIndex = -1;
             bool compute = false;
+            extraBoltIndex.Clear();
+            extraBoltAD.Clear();
 
             int start_index; IEnumerable<Range> ranges; boltmap.GetBolts(out start_index, out ranges);
             int cnt = ranges.Count();
@@ -74,13 +79,14 @@ namespace LANROTEC.Thick.Base.Server
                             if (boltADIndex[i] > start_i) start_i = boltADIndex[i];
 
                             int endPos = ranges.ElementAt(boltADIndex[i]).End;
-                            // If several slots close on the same sample, each overwrites boltIndex
-                            // and boltAD, so only the last one in slot order is returned.
+                            // If several slots close on the same sample, the earlier ones are kept
+                            // in extraBoltIndex and extraBoltAD before boltIndex and boltAD are overwritten.
                             if (position > endPos)
                             {
                                 int tad = MyBase.NULL_VALUE;
                                 if (boltADCnt[i] > 0)
                                     tad = boltADSum[i] / boltADCnt[i];
+                                if (compute) { extraBoltIndex.Add(boltIndex); extraBoltAD.Add(boltAD); }
                                 boltAD = tad;
                                 boltIndex = boltADIndex[i];
                                 compute = true;
@@ -157,6 +163,7 @@ namespace LANROTEC.Thick.Base.Server
                                 {
                                     tad = boltADSum[i] / boltADCnt[i];
                                 }
+                                if (compute) { extraBoltIndex.Add(boltIndex); extraBoltAD.Add(boltAD); }
                                 boltAD = tad;
                                 boltIndex = boltADIndex[i];
                                 compute = true;
@@ -273,17 +280,23 @@ namespace LANROTEC.Thick.Base.Server
 
             start_boltIndex = -1;
             List<int> arry_boltAD = new List<int>();
+            SortedDictionary<int, int> closed = new SortedDictionary<int, int>();
             for (int i = 0; i < data.Length; i++)
             {
                 int boltIndex, bolt_AD;
                 bool compute = UpdateBoltAD(data[i], (start_index+i) * posOfGrid, direction, out boltIndex, out bolt_AD);
                 if (compute)
                 {
-                    // Completed values are taken as consecutive bolts starting at the first one
-                    // emitted, and only one value per sample is kept.
-                    if (start_boltIndex == -1) start_boltIndex = boltIndex;
-                    arry_boltAD.Add(bolt_AD);
+                    // Every bolt completed on this sample is kept under its own bolt index.
+                    closed[boltIndex] = bolt_AD;
+                    for (int k = 0; k < extraBoltIndex.Count; k++) closed[extraBoltIndex[k]] = extraBoltAD[k];
                 }
+            }
+            // Completed values are taken as consecutive bolts starting at the lowest bolt index.
+            foreach (KeyValuePair<int, int> kv in closed)
+            {
+                if (start_boltIndex == -1) start_boltIndex = kv.Key;
+                arry_boltAD.Add(kv.Value);
             }
 
             if (arry_boltAD.Count() == 0)
