@@ -201,7 +201,7 @@ namespace LANROTEC.Thick.Base.Server
             // the range end and samples in place, while other motors stop at the range start and
             // crawl across it later.
             int target = ScanEnd;
-            if (gsample.GetSampleRange(DIRECTION.FORWARD, out int s0_start, out int s0_end))
+            if (gsample != null && gsample.GetSampleRange(DIRECTION.FORWARD, out int s0_start, out int s0_end))
             {
               switch (mLanrotecAD.MotorType)
               {
@@ -228,7 +228,7 @@ namespace LANROTEC.Thick.Base.Server
           // when there is one.
           state = CTRLST.BACKWARD;
 
-          if (gsample.GetSampleRange(DIRECTION.FORWARD, out int sf_start, out int sf_end))
+          if (gsample != null && gsample.GetSampleRange(DIRECTION.FORWARD, out int sf_start, out int sf_end))
           {
             switch (mLanrotecAD.MotorType)
             {
@@ -256,7 +256,7 @@ namespace LANROTEC.Thick.Base.Server
             // This mirrors the forward case. MT4501 runs on to the range start, while other motors
             // stop at the range end and crawl to the start.
             int target = ScanStart;
-            if (gsample.GetSampleRange(DIRECTION.BACKWARD, out int sb_start, out int sb_end))
+            if (gsample != null && gsample.GetSampleRange(DIRECTION.BACKWARD, out int sb_start, out int sb_end))
             {
               switch (mLanrotecAD.MotorType)
               {
@@ -278,7 +278,7 @@ namespace LANROTEC.Thick.Base.Server
             FlushAD(DIRECTION.BACKWARD);
           break;
         case CTRLST.BACKWAIT_2:
-          if (gsample.GetSampleRange(DIRECTION.BACKWARD, out int sbf_start, out int sbf_end))
+          if (gsample != null && gsample.GetSampleRange(DIRECTION.BACKWARD, out int sbf_start, out int sbf_end))
           {
             switch (mLanrotecAD.MotorType)
             {
@@ -294,9 +294,9 @@ namespace LANROTEC.Thick.Base.Server
           }
           else
           {
-            // With no backward sample, the interval restarts only if the sampler reports OK.
-            // Otherwise the next INIT homes again straight away.
-            if (gsample.OK())
+            // With no backward sample, the interval restarts only if there is no sampler or the
+            // sampler reports OK. Otherwise the next INIT homes again straight away.
+            if (gsample == null || gsample.OK())
               orgStartTime = timer.Elapsed;
             state = CTRLST.INIT;
           }
