@@ -873,6 +873,7 @@ namespace LANROTEC.Thick.Blowing.Server
             int rotationCnt;
             bool inCV;
             GetAngle(0, dt, out angle1, out angle2, out direction, out rotationCnt, out inCV);
+            if (angle1 > 180) angle1 -= 360;
             return GetFilmLength3D(angle1);
         }
 
@@ -891,7 +892,7 @@ namespace LANROTEC.Thick.Blowing.Server
         {
             timeOfFilmLength = DateTime.MinValue;
             int idx = RotationCntToLimitIndex(rotationcnt);
-            if (idx == -1) return GetLimitTimeResult.NOEXIST;
+            if (idx < 0) return GetLimitTimeResult.NOEXIST;
             else if (idx >= mLimitList.Count()) return GetLimitTimeResult.ISFURTURE;
             else
             {
