@@ -34,9 +34,14 @@ namespace LANROTEC.Thick.Blowing.Server
                 if (System.IO.File.Exists(file_path))
                 {
                     var txt = System.IO.File.ReadAllText(file_path);
-                    // Replaces the whole store; a null or missing ParamList here throws and is
-                    // swallowed, leaving Load returning false.
-                    profileDB = Newtonsoft.Json.JsonConvert.DeserializeObject<BlowingProfileDBJson>(txt);
+                    // Replaces the whole store; an empty or null file leaves the store as it was
+                    // and Load returns false.
+                    var db = Newtonsoft.Json.JsonConvert.DeserializeObject<BlowingProfileDBJson>(txt);
+                    if (db == null)
+                        return false;
+                    if (db.ParamList == null)
+                        db.ParamList = new List<BlowingFixProfileParam>();
+                    profileDB = db;
                     //找到上次停机前的配置
                     var param = profileDB.ParamList.Find(p => p.PName == profileDB.CurrentPName);
                     if (param != null)
