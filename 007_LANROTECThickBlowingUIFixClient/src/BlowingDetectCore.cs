@@ -82,7 +82,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client {
             Misc.DIRECTION direction;
             int rotationCnt;
             bool inCV;
-            GetAngle(dt, out angle, out direction, out rotationCnt, out inCV);
+            LimitListSearch(dt, out angle, out direction, out rotationCnt, out inCV);
 
             return GetFilmLength3D(angle);
         }
@@ -204,9 +204,10 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client {
                      int noLimitStart;
                      if (mLimitList[0].no == 0) noLimitStart = 1;
                      else noLimitStart = 0;
-                     // Before the first limit, the gap is assumed to match the gap after it, and
-                     // the start limit is taken as the opposite of limit 0.
-                     dtLimitEnd = mLimitList[0].dt_begin - (mLimitList[1].dt_begin - mLimitList[0].dt_end);
+                     // Before the first limit, the gap is assumed to match the gap after it (or the
+                     // detection period when there is none), and the start limit is taken as the
+                     // opposite of limit 0.
+                     dtLimitEnd = mLimitList.Count > 1 ? mLimitList[0].dt_begin - (mLimitList[1].dt_begin - mLimitList[0].dt_end) : mLimitList[0].dt_begin - RenZiJiaPeriod;
                      dtRenziEnd = mLimitList[0].dt_begin;
                      rotationCnt = this.LimitIndexToRotationCnt(-1);
                      inCV = true;
