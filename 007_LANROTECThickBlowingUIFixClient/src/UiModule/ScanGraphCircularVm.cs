@@ -83,6 +83,9 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client.UiModule
             // Mix and Number both change which frame is requested, so either one refetches.
             if (e.PropertyName == nameof(graphparam.Mix))
             {
+                // this.Mix already follows graphparam.Mix through the binding, so the shown frame
+                // is marked stale to get past the early return in Update4IdChanged.
+                this.Id = -1;
                 this.UpdateId();
             }
             else if (e.PropertyName == nameof(graphparam.Number))
@@ -180,7 +183,7 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client.UiModule
         private void Update4IdChanged()
         {
             ///已经在前端了,除非编号变化
-            if (graphparam.Number > 0 && bulkDb.LastScanDataId == this.Id && Mix == graphparam.Mix)
+            if (graphparam.Number <= 0 && bulkDb.LastScanDataId == this.Id && Mix == graphparam.Mix)
             {
                 return;
             }
