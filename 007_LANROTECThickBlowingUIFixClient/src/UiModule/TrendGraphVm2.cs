@@ -170,11 +170,10 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client.UiModule
                 if (AutoKeepNewestTimeRemaining > 0)
                 {
                     AutoKeepNewestTimeRemaining--;
-                    if (AutoKeepNewestTimeRemaining == 0)
-                    {
-                        ToNewest();
-                    }
-
+                }
+                if (AutoKeepNewestTimeRemaining == 0)
+                {
+                    ToNewest();
                 }
             }
         }
@@ -382,6 +381,8 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client.UiModule
                 long idmax = graphparam.Interval * (bulkDb.LastScanDataId / graphparam.Interval);
                 if (Id == idmax)
                     IsNewest = true;
+                else if (IsNewest)
+                    Update4LastScanDataIdChanged();
                 else
                     IsNewest = false;
 
