@@ -467,7 +467,7 @@ namespace LANROTEC.Thick.Blowing360.Server
         {
             timeOfFilmLength = DateTime.MinValue;
             int idx = this.RotationCntToLimitIndex(rotationcnt);
-            if (idx == -1) return GetLimitTimeResult.NOEXIST;
+            if (idx < 0) return GetLimitTimeResult.NOEXIST;
             // An index past the newest cell means that rotation has not happened yet.
             if (idx >= this.mLimitList.Count) return GetLimitTimeResult.ISFURTURE;
             DateTime dt = mLimitList[idx].dt_begin;
