@@ -701,7 +701,7 @@ namespace BriveNia
                     }
                 }
 
-                rangeTmp.End = end_pos;
+                rangeTmp.End = direction == DIRECTION.POSITIVE ? end_pos + 1 : end_pos - 1;
                 if (oldStatus1) data1.Add(rangeTmp);
                 else data0.Add(rangeTmp);
 
