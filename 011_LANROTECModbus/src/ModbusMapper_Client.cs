@@ -130,9 +130,12 @@ namespace LANROTEC.Modbus
                 return;
 
             // Queued writes go first, one per free slot. If a write is accepted, isInCommunication
-            // is set and the read below is still started.
+            // is set and no read is started until its callback.
             if (this.rws.Count() > 0)
                 UpdateWriteData();
+
+            if (this.isInCommunication)
+                return;
 
             if (this.isUpdating)
             {
@@ -235,10 +238,12 @@ namespace LANROTEC.Modbus
             switch (p_doing.area)
             {
                 case PLCAddressArea.Coil:
-                    mclient.Do_01((ushort)p_doing.addr, (ushort)p_doing.num, Do_01_callback, p_doing);
+                    if (mclient.Do_01((ushort)p_doing.addr, (ushort)p_doing.num, Do_01_callback, p_doing) != 0)
+                        return;
                     break;
                 case PLCAddressArea.Register:
-                    mclient.Do_03((ushort)p_doing.addr, (ushort)p_doing.num, Do_03_callback, p_doing);
+                    if (mclient.Do_03((ushort)p_doing.addr, (ushort)p_doing.num, Do_03_callback, p_doing) != 0)
+                        return;
                     break;
             }
             // Set after the request call, so a callback running inside the call would have its
