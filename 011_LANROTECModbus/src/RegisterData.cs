@@ -47,12 +47,12 @@ namespace LANROTEC.Modbus {
                         // is then cleared so the next entry starts a new block.
                         if (len > maxOfOneRead) {
                             while (len > maxOfOneRead) {
-                                plan.Add(new Plan(this.area, start, maxOfOneRead));
+                                plan_buffer.Add(new Plan(this.area, start, maxOfOneRead));
                                 start += maxOfOneRead;
                                 len -= maxOfOneRead;
                             }
                             if (len > 0)
-                                plan.Add(new Plan(this.area, start, len));
+                                plan_buffer.Add(new Plan(this.area, start, len));
                             start = -1;
                         }
 
