@@ -49,10 +49,14 @@ namespace LANROTEC.Modbus.WithThread
         {
             lock (this)
             {
-                if (IsRunning) return;
+                if (IsRunning)
+                {
+                    if (!cts.IsCancellationRequested) return;
+                    try { worker.Wait(); } catch (AggregateException) { }
+                }
                 IsRunning = true;
                 cts = new CancellationTokenSource();
-                Task.Factory.StartNew(OnPoll_update, cts.Token);
+                worker = Task.Factory.StartNew(OnPoll_update, cts.Token);
             }
         }
         /// <summary>
@@ -68,6 +72,7 @@ namespace LANROTEC.Modbus.WithThread
             }
         }
         private CancellationTokenSource cts;
+        private Task worker;
         /// <summary>
         /// 是否啟動了週期性更新.
         /// </summary>
