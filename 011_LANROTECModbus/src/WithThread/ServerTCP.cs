@@ -71,6 +71,7 @@ namespace LANROTEC.Modbus.WithThread
                 // the listener loop exits through its catch.
                 cts.Cancel();
                 listen_socket.Close();
+                this.IsRunning = false;
           
                 // Each client leaves the list before Close, so the Closed handler's Remove finds
                 // nothing. The list shrinks on every pass and the loop ends when it is empty.
@@ -527,13 +528,27 @@ namespace LANROTEC.Modbus.WithThread
 
         void OnPoll_listen()
         {
-            listen_socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            listen_socket.Bind(LocalEP);
-            // Up to 5 pending connections can queue while Accept is not being called.
-            listen_socket.Listen(5);
+            CancellationTokenSource my_cts = cts;
+            try
+            {
+                listen_socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                listen_socket.Bind(LocalEP);
+                // Up to 5 pending connections can queue while Accept is not being called.
+                listen_socket.Listen(5);
+            }
+            catch (Exception e)
+            {
+                ErrMsg = e.Message;
+                listen_socket?.Close();
+                lock (this)
+                {
+                    if (cts == my_cts) IsRunning = false;
+                }
+                return;
+            }
             while (true)
             {
-                if (cts.IsCancellationRequested)
+                if (my_cts.IsCancellationRequested)
                 {
                     //关闭退出
                     break;
@@ -543,11 +558,11 @@ namespace LANROTEC.Modbus.WithThread
                     Socket socket = listen_socket.Accept();
                     Client client = new Client(socket, this);
                     client.Closed += Client_Closed;
-                    client.Start();
                     lock (clients)
                     {
                         clients.Add(client);
                         ConnectedCnt = clients.Count();
+                        client.Start();
                     }
                 }
                 catch (Exception)
@@ -557,7 +572,10 @@ namespace LANROTEC.Modbus.WithThread
                     break;
                 }
             }
-            IsRunning = false;
+            lock (this)
+            {
+                if (cts == my_cts) IsRunning = false;
+            }
         }
 
         void Client_Closed(object obj)
@@ -565,6 +583,7 @@ namespace LANROTEC.Modbus.WithThread
             lock (clients)
             {
                 clients.Remove(obj as Client);
+                ConnectedCnt = clients.Count();
             }
         }
 
