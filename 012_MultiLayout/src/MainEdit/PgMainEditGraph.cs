@@ -120,6 +120,7 @@ namespace MultiLayout.MainEdit
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     this.tabcontrol.Items.RemoveAt(e.OldStartingIndex);
+                    UpdateComponentTypeCount();
                     break;
                 default:
                     break;
