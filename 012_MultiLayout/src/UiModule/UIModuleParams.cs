@@ -62,7 +62,7 @@ namespace MultiLayout.UiModule
                 var jsonText = File.ReadAllText(FilePath);
                 // PopulateObject fills this existing instance, so FilePath and event subscribers
                 // survive a load.
-                JsonConvert.PopulateObject(jsonText, this);
+                JsonConvert.PopulateObject(jsonText, this, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace });
                 return true;
             }
             catch
