@@ -23,7 +23,7 @@ namespace SQLite
             if (Double.IsNaN(d))
                 return "NULL";
             else
-                return d.ToString();
+                return d.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
