@@ -55,7 +55,7 @@ namespace SQLite
                 new SQLiteFieldTypeInfo("INTEGER", typeof(Int64)),
                 new SQLiteFieldTypeInfo("BOOLEAN", typeof(bool)),
                 new SQLiteFieldTypeInfo("DOUBLE", typeof(double), (obj)=>((double)obj).ToStringOfSQLiteFieldType(), (obj)=>{ if(obj == DBNull.Value) return double.NaN; else return obj; }),
-                new SQLiteFieldTypeInfo("TEXT", typeof(string), (obj)=>((string)obj).ToStringOfSQLiteFieldType(), SQLiteFieldTypeInfo.DefaultToP ),
+                new SQLiteFieldTypeInfo("TEXT", typeof(string), (obj)=>((string)obj).ToStringOfSQLiteFieldType(), (obj)=>{ if(obj == DBNull.Value) return null; else return obj; } ),
                 new SQLiteFieldTypeInfo("DATETIME", typeof(DateTime), (obj)=>((DateTime)obj).ToStringOfSQLiteFieldType(), SQLiteFieldTypeInfo.DefaultToP  ),
             };
         }
