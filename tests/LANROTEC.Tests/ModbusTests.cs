@@ -66,7 +66,13 @@ namespace LANROTEC.Tests
             Thread.Sleep(500);
             lock (changes)
                 Assert.Equal(runChanges, changes.Count(n => n == nameof(Run)));
+
+            //started again straight after a stop, it polls again; once stopped the server counts no client
             mapper.Stop();
+            mapper.Start();
+            WaitFor(() => mapper.IsRunning && mapper.Client.IsConnected);
+            mapper.Stop();
+            WaitFor(() => plc.Server.ConnectedCnt == 0);
             plc.Server.Stop();
         }
     }
@@ -100,6 +106,7 @@ namespace LANROTEC.Tests
             Assert.Equal(new[] { new Range { Begin = 300, End = 699 } }, got.data_0);
             Assert.Equal(2, got.data_1.Count);
             Assert.Equal(new Range { Begin = 0, End = 299 }, got.data_1[0]);
+            Assert.Equal(new Range { Begin = 700, End = 999 }, got.data_1[1]);
         }
     }
 }

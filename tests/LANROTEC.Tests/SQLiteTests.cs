@@ -1,8 +1,10 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using SQLite;
 using Xunit;
 
@@ -61,8 +63,18 @@ namespace LANROTEC.Tests
             Assert.False(db.Init());
             Assert.DoesNotContain("NotStored", db.TbRow.DDL);
 
-            db.TbRow.Add(new Db_Row { ID = db.TbRow.FreeID, Time = DateTime.Now, Value = 1.5, Name = "a", NotStored = 7 });
-            db.TbRow.AddRange(new[] { new Db_Row { ID = db.TbRow.FreeID, Value = 2.5, Name = "b" } });
+            //a locale with a decimal comma writes the same numbers
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                db.TbRow.Add(new Db_Row { ID = db.TbRow.FreeID, Time = DateTime.Now, Value = 1.5, Name = "a", NotStored = 7 });
+                db.TbRow.AddRange(new[] { new Db_Row { ID = db.TbRow.FreeID, Value = 2.5, Name = "b" } });
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
 
             var reopened = new RowDb(path);
             Assert.True(reopened.Init());
