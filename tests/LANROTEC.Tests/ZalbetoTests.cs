@@ -149,5 +149,16 @@ namespace LANROTEC.Tests
             Assert.Equal(-1, move);
             Assert.Equal(1, maxr, 6);
         }
+
+        [Fact]
+        public void ProfileRunsKeepTheLastRunAndSpreadSkipsMissingSamples()
+        {
+            // Average 6: bolt 0 and bolts 3..5 are one run across the wrap, 4 of 6 bolts.
+            int[] data = { 9, 1, 1, 9, 9, 9 };
+            Assert.Equal(4 / 6.0, MyMath.BreakUp(data), 6);
+            Assert.Equal(new[] { -3, 1 }, MyMath.Break(data).Select(r => r.Begin));
+            Assert.Equal(0, MyMath.BreakUp(new[] { 5, 5, 5 }));
+            Assert.Equal(3, MyMath.CalMaxMin(new[] { 1, double.NaN, 4 }));
+        }
     }
 }

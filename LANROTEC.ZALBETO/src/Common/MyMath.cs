@@ -509,10 +509,10 @@ namespace LANROTEC.ZALBETO.Common
         /// </summary>
         public static double CalMaxMin(double[] data)
         {
-            // LINQ Max and Min on doubles, including NaN handling, decide this result, and an
-            // empty array throws.
+            // LINQ Max skips NaN unless every sample is NaN; Min skips it here too. An empty
+            // array throws.
             var max = data.Max();
-            var min = data.Min();
+            var min = data.Where(d => !double.IsNaN(d)).DefaultIfEmpty(double.NaN).Min();
             if (!double.IsNaN(max))
             {
                 return max - min;
@@ -745,8 +745,11 @@ namespace LANROTEC.ZALBETO.Common
                     }
                 }
             }
-            // The run still open when the loop ends is never added. If no run was closed, First
-            // throws InvalidOperationException.
+            // The run still open when the loop ends is the last run. A flat profile has no run.
+            if (cur_range.IsValid)
+                rangelist.Add(cur_range, IsUp);
+            if (rangelist.Count() == 0)
+                return 0;
             var first = rangelist.Keys.First();
             bool first_isup = rangelist[first];
             var last = rangelist.Keys.Last();
@@ -831,8 +834,10 @@ namespace LANROTEC.ZALBETO.Common
                     }
                 }
             }
-            // Returns null when no run was closed during the scan. The run still open at the end
-            // is not included here either.
+            // The run still open when the loop ends is the last run. Returns null when there is
+            // no run at all.
+            if (cur_range.IsValid)
+                rangelist.Add(cur_range, IsUp);
             if (rangelist.Count() == 0)
             {
                 return null;
