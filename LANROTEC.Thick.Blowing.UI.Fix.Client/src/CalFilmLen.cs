@@ -680,13 +680,14 @@ namespace LANROTEC.Thick.Blowing.UI.Fix.Client
             public void SetFilmLength3D()
             {
                 // After this line, the current profile, the new profile and the core all hold the
-                // same list instance. Frames are rebuilt only in 3D mode, before the profile is
-                // sent to the device.
+                // same list instance. Samples and then frames are recomputed only in 3D mode, before
+                // the profile is sent to the device.
                 CurrFilmLength3D = NewFilmLength3D;
 
                 mRDetectCore.mFilmLength3D = CurrFilmLength3D;
                 if (mRDetectCore.Is3D)
                 {
+                    UpdateThkList();
                     UpdateFrames();
                 }
 
