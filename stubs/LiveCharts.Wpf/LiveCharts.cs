@@ -67,13 +67,14 @@ namespace LiveCharts.Configurations
         Func<T, int, double> x = (v, i) => i;
         Func<T, int, double> y = (v, i) => 0;
 
-        public Func<T, object> FillFunc { get; private set; }
+        public Func<T, int, object> FillFunc { get; private set; }
 
         public CartesianMapper<T> X(Func<T, double> f) { x = (v, i) => f(v); return this; }
         public CartesianMapper<T> X(Func<T, int, double> f) { x = f; return this; }
         public CartesianMapper<T> Y(Func<T, double> f) { y = (v, i) => f(v); return this; }
         public CartesianMapper<T> Y(Func<T, int, double> f) { y = f; return this; }
-        public CartesianMapper<T> Fill(Func<T, object> f) { FillFunc = f; return this; }
+        public CartesianMapper<T> Fill(Func<T, object> f) { FillFunc = (v, i) => f(v); return this; }
+        public CartesianMapper<T> Fill(Func<T, int, object> f) { FillFunc = f; return this; }
 
         public ChartPoint Map(object value, int index)
         {

@@ -10,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace LANROTEC.ZALBETO.UI.Client.UiModule
 {
@@ -39,6 +40,12 @@ namespace LANROTEC.ZALBETO.UI.Client.UiModule
             MapperThickPercents = Mappers.Xy<double>()
                 .X((value, index) => index + 1)
             .Y((value) => value * Kp);
+
+            // The same points as MapperThickPercents, filled by the bolt's stability flag.
+            MapperThickPercentsWithIsStable = Mappers.Xy<double>()
+                .X((value, index) => index + 1)
+                .Y((value) => value * Kp)
+                .Fill((value, index) => index < IsStables.Count && IsStables[index] ? Brushes.Green : Brushes.Red);
 
             Mapper = Mappers.Xy<int>()
                 .X((value, index) => index + 1)
